@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+namespace DiversityDungeonGen
+{
+    public class TileLink : MonoBehaviour
+    {
+        public GameObject wall;
+        public bool closed = false;
+    }
+}
