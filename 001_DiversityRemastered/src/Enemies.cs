@@ -78,6 +78,9 @@ namespace DiversityRemastered
                     case "Teleporter": 
                             networkPrefab.Prefab.AddComponent<ShipTeleporterRevamp>();
                         break;
+                    case "RadarBooster":
+                        networkPrefab.Prefab.AddComponent<RadarBoosterItemRevamp>();
+                        break;
 
                 }
             }

@@ -1,4 +1,3 @@
-using DiversityRemastered.ItemAbilities.Junctor;
 using DiversityRemastered.Player;
 using GameNetcodeStuff;
 using UnityEngine;

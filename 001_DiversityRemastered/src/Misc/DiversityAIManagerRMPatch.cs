@@ -1,5 +1,8 @@
 using DiversityRemastered.Monsters;
 using HarmonyLib;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
 
 namespace DiversityRemastered.Misc
 {
@@ -20,6 +23,19 @@ namespace DiversityRemastered.Misc
             {
                 DiversityAIManager.Instance.SpawnRandomEnemy();
             }
+        }
+
+        /// <summary>
+        /// Once the level is built, the Watcher's sight gets its lights and steam valves and the
+        /// bracken its light animators. The lists are copies, so clearing them leaves the game's.
+        /// </summary>
+        [HarmonyPatch("FinishGeneratingLevel")]
+        [HarmonyPostfix]
+        private static void FinishGeneratingLevel(RoundManager __instance)
+        {
+            DiversityAIManager.Instance.lights = new List<Light>(__instance.allPoweredLights);
+            DiversityAIManager.Instance.valves = Object.FindObjectsOfType<SteamValveHazard>().ToList();
+            DiversityManager.brackenLights = new List<Animator>(__instance.allPoweredLightsAnimators);
         }
     }
 }

@@ -1,7 +1,6 @@
 using DiversityDungeonGen;
 using DiversityRemastered;
 using DiversityRemastered.Items;
-using Dissonance;
 using GameNetcodeStuff;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,13 +8,11 @@ using System.Linq;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.UI;
-using ClientNetworkTransform;
 using TMPro;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using static DiversityRemastered.DiversityManager;
 using Random = UnityEngine.Random;
-using Dissonance.Integrations.Unity_NFGO;
 using UnityEngine.Video;
 using System;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using DiversityRemastered.Misc;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Dissonance;
 
 namespace DiversityRemastered.Misc;
 

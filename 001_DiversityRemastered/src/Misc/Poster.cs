@@ -1,4 +1,3 @@
-using ClientNetworkTransform;
 using DiversityRemastered.Player;
 using GameNetcodeStuff;
 using HarmonyLib;

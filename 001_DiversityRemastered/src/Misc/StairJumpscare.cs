@@ -1,6 +1,5 @@
 using DiversityRemastered.Player;
 using GameNetcodeStuff;
-using Jelly;
 using System.Collections;
 using UnityEngine;
 namespace DiversityRemastered.Misc;

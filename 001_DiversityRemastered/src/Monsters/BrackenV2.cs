@@ -1,4 +1,3 @@
-using Unity.Properties;
 using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;

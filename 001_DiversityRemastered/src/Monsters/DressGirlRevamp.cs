@@ -23,10 +23,29 @@ namespace DiversityRemastered.Monsters
 
             mainScript = GetComponent<DressGirlAI>();
         }
+        private Player.PlayerRevamp chasedPlayer = null;
+        private bool diskLeft = false;
         void Update()
         {
             timeElapsed += Time.deltaTime;
             TryWalkieTalkie(mainScript.hauntingPlayer);
+
+            // State 1 is the chase. The disk is left once, for the first chase the player survives.
+            if (mainScript.currentBehaviourStateIndex == 1 && mainScript.hauntingPlayer != null && chasedPlayer == null)
+            {
+                chasedPlayer = mainScript.hauntingPlayer.GetComponent<Player.PlayerRevamp>();
+                if (chasedPlayer != null) chasedPlayer.dressGirlHaunt = true;
+            }
+            else if (mainScript.currentBehaviourStateIndex != 1 && chasedPlayer != null)
+            {
+                chasedPlayer.dressGirlHaunt = false;
+                if (IsOwner && !diskLeft && !chasedPlayer.player.isPlayerDead)
+                {
+                    diskLeft = true;
+                    SpawnDiskServerRpc();
+                }
+                chasedPlayer = null;
+            }
         }
 
         public void TryWalkieTalkie(PlayerControllerB player)

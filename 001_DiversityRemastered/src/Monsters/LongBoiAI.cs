@@ -2,24 +2,17 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Rendering.HighDefinition;
 using DiversityRemastered;
-using DiversityRemastered.Monsters.Parents;
 using DiversityRemastered.Patches;
-using DunGen.Graph;
 using GameNetcodeStuff;
 using DiversityRemastered.Player;
-using DiversityRemastered.Enemies.LongBoiEnemy;
-using DiversityRemastered.Managers;
 using DiversityRemastered.Misc;
 using BepInEx.Configuration;
-using DiversityRemastered.Runtime;
 using UnityEngine.Audio;
-using static UnityEngine.Rendering.DebugUI;
 
 namespace DiversityRemastered.Monsters
 {

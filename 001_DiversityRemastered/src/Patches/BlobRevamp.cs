@@ -3,8 +3,6 @@ using System.Linq;
 using System;
 using UnityEngine;
 using DiversityRemastered.Misc;
-using static DunGen.DungeonArchetype;
-using static UnityEngine.GraphicsBuffer;
 using Unity.Netcode;
 using DiversityRemastered.Monsters;
 

@@ -6,7 +6,6 @@ using DiversityRemastered.Misc;
 using Unity.Netcode;
 using static Terminal;
 using HarmonyLib;
-using Diversity;
 using DiversityRemastered.Monsters;
 
 namespace DiversityRemastered.Patches
@@ -14,6 +13,8 @@ namespace DiversityRemastered.Patches
     [HarmonyPatch(typeof(BreakerBox))]
     class BreakerBoxPatch
     {
+        [HarmonyPatch(typeof(BreakerBox), "SwitchBreaker")]
+        [HarmonyPostfix]
         public static void SwitchBreaker(BreakerBox __instance)
         {
             if (Configuration.brakenAnger.Value)

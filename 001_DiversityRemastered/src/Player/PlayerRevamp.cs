@@ -6,17 +6,12 @@ using DiversityRemastered.Misc;
 using DiversityRemastered.Monsters;
 using GameNetcodeStuff;
 using TMPro;
-using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
-using Diversity;
 using Object = System.Object;
-using DiversityRemastered.ModIntegration;
 using GraphicsAPI.CustomPostProcessing;
 
 namespace DiversityRemastered.Player;
@@ -144,7 +139,7 @@ public class PlayerRevamp : NetworkBehaviour
             // and adds 0.1 to insaneMultiplier, so about ten minutes in the maze brings it to 1.
             if (Time.realtimeSinceStartup >= mazeInterval + 60f)
             {
-                Diversity.Diversity.mls.LogDebug("Damaging player in maze!");
+                Diversity.mls.LogDebug("Damaging player in maze!");
                 // Only the owner applies the damage, so it lands once even though every client
                 // runs this.
                 if (player.IsOwner)
@@ -207,14 +202,14 @@ public class PlayerRevamp : NetworkBehaviour
                 // never triggers.
                 if (UnityEngine.Random.value < 0.85f * insaneMultiplier)
                 {
-                    Diversity.Diversity.mls.LogDebug("You are going insane!");
+                    Diversity.mls.LogDebug("You are going insane!");
                     // goingInsane blocks a second sequence while one is running.
                     if (!goingInsane)
                         StartCoroutine(InsaneSequence());
                 }
                 else
                 {
-                    Diversity.Diversity.mls.LogDebug("You are not going insane... Yet...");
+                    Diversity.mls.LogDebug("You are not going insane... Yet...");
                 }
             }
         }
@@ -422,7 +417,7 @@ public class PlayerRevamp : NetworkBehaviour
                     }
                     catch(System.Exception e)
                     {
-                        Diversity.Diversity.mls.LogDebug("Interactor found nothing...");
+                        Diversity.mls.LogDebug("Interactor found nothing...");
                     }
                 }
             }
