@@ -26,6 +26,7 @@ namespace UnityEngine
         private static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
         private static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+        private static readonly List<GameObject> kept = new List<GameObject>();
 
         public static void Step(float seconds)
         {
@@ -60,17 +61,27 @@ namespace UnityEngine
             RunDestroys();
         }
 
+        // Marks a hierarchy that lives for the whole process (the loader's object): Reset leaves it alone.
+        public static void Keep(GameObject go)
+        {
+            kept.Add(go);
+        }
+
         public static void Reset()
         {
             foreach (GameObject go in live)
             {
+                if (kept.Contains(go.transform.root.gameObject))
+                {
+                    continue;
+                }
                 go.destroyed = true;
                 foreach (Component c in go.components)
                 {
                     c.destroyed = true;
                 }
             }
-            live.Clear();
+            live.RemoveAll(go => go.destroyed);
             invokes.Clear();
             destroys.Clear();
             touching.Clear();

@@ -17,11 +17,6 @@ namespace GraphicsAPI.CustomPostProcessing
     {
         public static bool Initialized { get; private set; }
 
-        static CustomPostProcessingManager()
-        {
-            Engine.OnReset += () => Initialized = false;
-        }
-
         private void Start()
         {
             Initialized = true;

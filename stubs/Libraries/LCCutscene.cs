@@ -19,11 +19,6 @@ namespace LCCutscene
 
         public bool cutscenePlaying;
 
-        static CutsceneManager()
-        {
-            Engine.OnReset += () => Instance = null;
-        }
-
         private void Awake()
         {
             Instance = this;

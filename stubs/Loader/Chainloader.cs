@@ -13,7 +13,7 @@ namespace BepInEx.Bootstrap
         private static GameObject managerObject;
 
         // Stand-in entry. The libraries the plug-in uses are plug-ins of the stand-in assembly; like every
-        // plug-in in the folder they start first, once per engine run.
+        // plug-in in the folder they start first, once per process.
         public static BaseUnityPlugin LoadPlugin(string dllPath)
         {
             // Like the loader with its plugins folder, every assembly beside the plug-in is loaded.
@@ -26,6 +26,7 @@ namespace BepInEx.Bootstrap
             {
                 managerObject = new GameObject("BepInEx_Manager");
                 Object.DontDestroyOnLoad(managerObject);
+                Engine.Keep(managerObject);
                 foreach (Type library in PluginTypes(typeof(Chainloader).Assembly))
                 {
                     managerObject.AddComponent(library);
