@@ -111,6 +111,7 @@ namespace UnityEngine
             anchor = Time.time;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void PlayOneShot(AudioClip clip)
         {
             PlayOneShot(clip, 1f);
