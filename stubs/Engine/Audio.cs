@@ -10,10 +10,19 @@ namespace UnityEngine
 
         public int frequency { get; private set; } = 44100;
 
-        // The clips are blank placeholders: every sample is silence.
+        // The clip's sound as the bundle gives it: levels spread evenly over its length, each held
+        // for its share. A clip without them is silence.
+        private float[] waveform;
+
+        // The samples from offsetSamples on, wrapping past the clip's end to its start.
         public bool GetData(float[] data, int offsetSamples)
         {
-            Array.Clear(data, 0, data.Length);
+            int total = Math.Max(1, (int)(length * frequency));
+            for (int i = 0; i < data.Length; i++)
+            {
+                long sample = (offsetSamples + i) % total;
+                data[i] = waveform == null || waveform.Length == 0 ? 0f : waveform[sample * waveform.Length / total];
+            }
             return true;
         }
     }
