@@ -239,8 +239,9 @@ public class CentipedeAI : EnemyAI
             StopClingingClientRpc(true);
             return;
         }
+        // It covers the face: the head inside its reach, its body (a metre up) right before the eyes.
         Transform head = clingingToPlayer.gameplayCamera.transform;
-        transform.position = head.position + head.forward * 0.5f;
+        transform.position = head.position + head.forward * 0.45f - Vector3.up;
         damageTimer += Time.deltaTime;
         if (damageTimer >= 1f)
         {

@@ -158,7 +158,7 @@ public class PlayerRevamp : NetworkBehaviour
                     DiversityManager.mazeAudio.Play();
             }
         }
-        else
+        else if (isLocalPlayer)
         {
             if (DiversityManager.playersHidden)
                 DiversityManager.TogglePlayers(true);
