@@ -7,7 +7,11 @@ namespace UnityEngine
 
         public static void InitState(int seed)
         {
-            generator = new System.Random(seed);
+            // Consecutive seeds give nearly the same first draws in System.Random: the seed is mixed first.
+            uint z = (uint)seed * 0x9E3779B9u;
+            z = (z ^ (z >> 16)) * 0x85EBCA6Bu;
+            z = (z ^ (z >> 13)) * 0xC2B2AE35u;
+            generator = new System.Random((int)((z ^ (z >> 16)) & 0x7FFFFFFF));
         }
 
         public static float value
