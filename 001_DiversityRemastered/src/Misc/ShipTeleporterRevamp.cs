@@ -30,7 +30,7 @@ public class ShipTeleporterRevamp : MonoBehaviour
             {
                 // Checked every frame, so a running beam-up is stopped as soon as either flag is
                 // set.
-                if(tp.beamUpPlayerCoroutine != null) StopCoroutine(tp.beamUpPlayerCoroutine);
+                if(tp.beamUpPlayerCoroutine != null) tp.StopCoroutine(tp.beamUpPlayerCoroutine);
             }
         }
     }

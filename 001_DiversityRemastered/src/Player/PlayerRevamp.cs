@@ -562,8 +562,9 @@ public class PlayerRevamp : NetworkBehaviour
 
     public void CheckFlashlight()
     {
-        // flashlightTimeElapsed runs from 0 to 1 and is the brightness factor. wasHaunted holds
-        // the opposite of isHaunted from the last call, so the block below runs once per change.
+        // flashlightTimeElapsed runs from 0 to 1 through the current fade (dimming while haunted,
+        // brightening otherwise). wasHaunted holds the opposite of isHaunted from the last call, so
+        // the block below runs once per change.
         if (!isHaunted)
         {
             if (!wasHaunted)
@@ -619,23 +620,24 @@ public class PlayerRevamp : NetworkBehaviour
     {
         // Only type IDs 0 and 1 are adjusted. At t = 0.5, type 0 gives about 293.4 intensity and
         // 32.5 range, and type 1 about 224.0 and 11.
+        float t = isHaunted ? 1f - flashlightTimeElapsed : flashlightTimeElapsed;
         if (flashlight.flashlightBulb)
          {
             switch (flashlight.flashlightTypeID)
             {
                 case 0:
-                    flashlight.flashlightBulb.intensity = Mathf.Lerp(100f, 486.8536f, flashlightTimeElapsed / 1.0f);
-                    flashlight.flashlightBulb.range = Mathf.Lerp(10f, 55f, flashlightTimeElapsed / 1.0f);
+                    flashlight.flashlightBulb.intensity = Mathf.Lerp(100f, 486.8536f, t);
+                    flashlight.flashlightBulb.range = Mathf.Lerp(10f, 55f, t);
                     // The helmet light follows the same curve as the flashlight type being set.
                     if (player.helmetLight)
-                        player.helmetLight.intensity = Mathf.Lerp(100f, 486.8536f, flashlightTimeElapsed / 1.0f);
+                        player.helmetLight.intensity = Mathf.Lerp(100f, 486.8536f, t);
                     break;
 
                 case 1:
-                    flashlight.flashlightBulb.intensity = Mathf.Lerp(50f, 397.9603f, flashlightTimeElapsed / 1.0f);
-                    flashlight.flashlightBulb.range = Mathf.Lerp(5f, 17f, flashlightTimeElapsed / 1.0f);
+                    flashlight.flashlightBulb.intensity = Mathf.Lerp(50f, 397.9603f, t);
+                    flashlight.flashlightBulb.range = Mathf.Lerp(5f, 17f, t);
                     if (player.helmetLight)
-                        player.helmetLight.intensity = Mathf.Lerp(50f, 397.9603f, flashlightTimeElapsed / 1.0f);
+                        player.helmetLight.intensity = Mathf.Lerp(50f, 397.9603f, t);
                     break;
             }
         }
