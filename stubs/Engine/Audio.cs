@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         public float length { get; private set; }
 
-        public int frequency { get; private set; } = 44100;
+        public int frequency { get; } = 44100;
 
         // The clip's sound as the bundle gives it: levels spread evenly over its length, each held
         // for its share. A clip without them is silence.
@@ -55,7 +55,6 @@ namespace UnityEngine
 
         public float pitch
         {
-            get { return pitchValue; }
             set
             {
                 position = Position();
@@ -81,7 +80,6 @@ namespace UnityEngine
         public int timeSamples
         {
             get { return clip != null ? (int)(time * clip.frequency) : 0; }
-            set { time = clip != null ? (float)value / clip.frequency : 0f; }
         }
 
         public bool isPlaying
@@ -199,14 +197,11 @@ namespace UnityEngine
 
     public enum AudioRolloffMode
     {
-        Logarithmic,
-        Linear,
-        Custom
+        Linear
     }
 
     public enum AudioReverbPreset
     {
-        Off,
         User = 27
     }
 

@@ -64,21 +64,6 @@ namespace UnityEngine
         }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            until = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return Time.realtimeSinceStartup < until - 1e-4f; }
-        }
-    }
-
     internal static class Coroutines
     {
         private static readonly List<Coroutine> running = new List<Coroutine>();

@@ -39,11 +39,6 @@ namespace UnityEngine
             get { return transformValue; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public Scene scene
         {
             get { return new Scene(isAsset ? null : "SampleScene"); }
@@ -212,35 +207,6 @@ namespace UnityEngine
         }
 
         // Find
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in Engine.LiveObjects())
-            {
-                if (!go.activeInHierarchy)
-                {
-                    continue;
-                }
-                if (name.Contains("/"))
-                {
-                    string path = name.TrimStart('/');
-                    string first = path.Split('/')[0];
-                    if (go.transform.parentValue == null && go.name == first)
-                    {
-                        Transform found = go.transform.Find(path.Substring(first.Length).TrimStart('/'));
-                        if (found != null && found.gameObject.activeInHierarchy)
-                        {
-                            return found.gameObject;
-                        }
-                    }
-                }
-                else if (go.name == name)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {

@@ -15,7 +15,6 @@ namespace UnityEngine.Rendering.HighDefinition
     [Serializable]
     public abstract class CustomPass
     {
-        public string name = "Custom Pass";
         public bool enabled = true;
     }
 

@@ -7,7 +7,6 @@ namespace UnityEngine.AI
     public enum NavMeshPathStatus
     {
         PathComplete,
-        PathPartial,
         PathInvalid
     }
 
@@ -75,43 +74,12 @@ namespace UnityEngine.AI
 
         public bool isStopped
         {
-            get { return stopped; }
             set { stopped = value; }
-        }
-
-        public bool hasPath
-        {
-            get { return hasPathValue; }
-        }
-
-        public Vector3 destination
-        {
-            get { return hasPathValue ? destinationValue : transform.position; }
-            set { SetDestination(value); }
         }
 
         public Vector3 velocity
         {
             get { return velocityValue; }
-            set { velocityValue = value; }
-        }
-
-        public float remainingDistance
-        {
-            get { return hasPathValue ? Vector3.Distance(transform.position, destinationValue) : 0f; }
-        }
-
-        public NavMeshPath path
-        {
-            get
-            {
-                var p = new NavMeshPath();
-                if (hasPathValue)
-                {
-                    NavMesh.CalculatePath(transform.position, destinationValue, areaMask, p);
-                }
-                return p;
-            }
         }
 
         public bool SetDestination(Vector3 target)

@@ -72,8 +72,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
 
         public Transform transform
         {
@@ -116,7 +114,7 @@ namespace UnityEngine
                 if (b.IntersectRay(ray, out float d) && d <= maxDistance && d < best)
                 {
                     best = d;
-                    hit = new RaycastHit { collider = col, point = ray.GetPoint(d), distance = d };
+                    hit = new RaycastHit { collider = col };
                 }
             }
             return hit.collider != null;

@@ -35,7 +35,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return parentValue; }
-            set { SetParent(value, true); }
         }
 
         public void SetParent(Transform p)
@@ -89,11 +88,6 @@ namespace UnityEngine
                 }
                 return t;
             }
-        }
-
-        public int childCount
-        {
-            get { return children.Count; }
         }
 
         public Transform GetChild(int index)
@@ -155,7 +149,6 @@ namespace UnityEngine
 
         public Vector3 localEulerAngles
         {
-            get { return localRotationValue.eulerAngles; }
             set { localRotationValue = Quaternion.Euler(value); }
         }
 

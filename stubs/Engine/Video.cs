@@ -54,16 +54,6 @@ namespace UnityEngine.Video
             anchor = Time.time;
         }
 
-        public void Pause()
-        {
-            if (isPlaying)
-            {
-                position = time;
-                playing = false;
-                paused = true;
-            }
-        }
-
         public void Stop()
         {
             playing = false;
