@@ -21,7 +21,6 @@ public class SpawnableEnemyWithRarity
 
 public class SelectableLevel : ScriptableObject
 {
-    public int levelID;
     public string PlanetName;
     public string riskLevel;
     public LevelWeatherType currentWeather = LevelWeatherType.None;

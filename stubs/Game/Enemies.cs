@@ -67,14 +67,8 @@ public class FlowermanAI : EnemyAI
         PlayerControllerB player = other.GetComponent<PlayerControllerB>();
         if (player != null && player.isPlayerControlled && !player.isPlayerDead && !inKillAnimation)
         {
-            KillPlayerAnimationServerRpc((int)player.playerClientId);
+            KillPlayerAnimationClientRpc((int)player.playerClientId);
         }
-    }
-
-    [ServerRpc(RequireOwnership = false)]
-    public void KillPlayerAnimationServerRpc(int playerObjectId)
-    {
-        KillPlayerAnimationClientRpc(playerObjectId);
     }
 
     [ClientRpc]

@@ -19,6 +19,5 @@ public enum LevelWeatherType
 public enum ScreenShakeType
 {
     Small,
-    Big,
     Long
 }

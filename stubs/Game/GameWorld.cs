@@ -125,8 +125,8 @@ public static class GameWorld
             effect.SetActive(false);
         }
 
-        SelectableLevel[] levels = { Level(0, "Calder", "D", LevelWeatherType.None, 30, 10, 40, 20, 5, 10), Level(1, "Vesper", "B+", LevelWeatherType.Rainy, 25, 25, 20, 25, 10, 15), Level(2, "Halcyon", "A-", LevelWeatherType.Foggy, 30, 30, 15, 10, 20, 25) };
-        SelectableLevel testLevel = Level(3, "Test", "S", LevelWeatherType.None, 100, 100, 100, 100, 100, 100);
+        SelectableLevel[] levels = { Level("Calder", "D", LevelWeatherType.None, 30, 10, 40, 20, 5, 10), Level("Vesper", "B+", LevelWeatherType.Rainy, 25, 25, 20, 25, 10, 15), Level("Halcyon", "A-", LevelWeatherType.Foggy, 30, 30, 15, 10, 20, 25) };
+        SelectableLevel testLevel = Level("Test", "S", LevelWeatherType.None, 100, 100, 100, 100, 100, 100);
 
         StartOfRound startOfRound = Root(roots, "StartOfRound").AddComponent<StartOfRound>();
         startOfRound.gameObject.AddComponent<NetworkObject>();
@@ -222,9 +222,9 @@ public static class GameWorld
         return player;
     }
 
-    private static SelectableLevel Level(int id, string planet, string risk, LevelWeatherType weather, int flowerman, int crawler, int spider, int centipede, int girl, int blob)
+    private static SelectableLevel Level(string planet, string risk, LevelWeatherType weather, int flowerman, int crawler, int spider, int centipede, int girl, int blob)
     {
-        var level = new SelectableLevel { name = planet + "Level", levelID = id, PlanetName = planet, riskLevel = risk, currentWeather = weather };
+        var level = new SelectableLevel { name = planet + "Level", PlanetName = planet, riskLevel = risk, currentWeather = weather };
         int[] rarities = { flowerman, crawler, spider, centipede, girl, blob };
         string[] inside = { "Flowerman", "Crawler", "SandSpider", "Centipede", "DressGirl", "Blob" };
         for (int i = 0; i < inside.Length; i++)

@@ -1,6 +1,5 @@
-// Stand-in for the host game: the things a generated level holds (vents, breaker box, steam valve, doors, entrances, scan nodes)
+// Stand-in for the host game: the things a generated level holds (vents, breaker box, steam valve, doors, scan nodes)
 using System.Runtime.CompilerServices;
-using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
 
@@ -60,49 +59,11 @@ public class SteamValveHazard : MonoBehaviour
         }
         currentFogSize = Mathf.Clamp(currentFogSize + (valveHasBeenRepaired ? -Time.deltaTime : Time.deltaTime), 0f, maxFogSize);
     }
-
-    public void FixValve()
-    {
-        if (valveHasBurst)
-        {
-            valveHasBeenRepaired = true;
-        }
-    }
 }
 
-// A door's lock and hinge: interacting opens or closes it, and an open door no longer blocks.
+// A door's lock.
 public class DoorLock : NetworkBehaviour
 {
-    public void OpenOrCloseDoor(PlayerControllerB player)
-    {
-        Animator doorAnimator = transform.parent.GetComponent<Animator>();
-        bool open = !doorAnimator.GetBool("Open");
-        doorAnimator.SetBool("Open", open);
-        foreach (BoxCollider box in gameObject.GetComponents<BoxCollider>())
-        {
-            if (!box.isTrigger)
-            {
-                box.enabled = !open;
-            }
-        }
-    }
-}
-
-// The main entrance and its counterpart inside: using one puts the player at the other.
-public class EntranceTeleport : MonoBehaviour
-{
-    public bool isEntranceToBuilding;
-    public Transform exitPoint;
-
-    public void TeleportPlayer(PlayerControllerB player)
-    {
-        player.TeleportPlayer(exitPoint.position);
-        player.isInsideFactory = isEntranceToBuilding;
-        if (player == StartOfRound.Instance.localPlayerController)
-        {
-            TimeOfDay.Instance.SetWeatherEffects();
-        }
-    }
 }
 
 public class ScanNodeProperties : MonoBehaviour

@@ -79,7 +79,7 @@ public class RoundManager : NetworkBehaviour
     }
 
     // Rooms in a row under the surface, steel doors between them, a vent in each room but the first,
-    // one breaker box, one steam valve, the main entrance and the outside AI nodes.
+    // one breaker box, one steam valve and the outside AI nodes.
     public void GenerateNewFloor()
     {
         levelRoot = new GameObject("Level");
@@ -107,18 +107,11 @@ public class RoundManager : NetworkBehaviour
             {
                 SteamValveHazard valve = GameWorld.Make("SteamValve", room, new Vector3(0f, 1f, -8f)).AddComponent<SteamValveHazard>();
                 valve.valveBurstTime = LevelRandom.Next(30, 300);
-                InteractTrigger trigger = valve.gameObject.AddComponent<InteractTrigger>();
-                trigger.onInteract.AddListener(player => valve.FixValve());
             }
         }
         BreakerBox breakerBox = GameWorld.Make("BreakerBox", levelRoot.transform.GetChild(0), new Vector3(-8f, 1.5f, 0f)).AddComponent<BreakerBox>();
         breakerBox.gameObject.AddComponent<NetworkObject>();
         breakerBox.roundManager = this;
-
-        EntranceTeleport outsideEntrance = MakeEntrance("EntranceTeleportA", new Vector3(0f, 0f, -10f), true);
-        EntranceTeleport insideEntrance = MakeEntrance("EntranceTeleportB", FacilityOrigin + new Vector3(0f, 0f, -6f), false);
-        outsideEntrance.exitPoint = insideEntrance.transform;
-        insideEntrance.exitPoint = outsideEntrance.transform;
 
         for (int i = 0; i < 6; i++)
         {
@@ -153,17 +146,9 @@ public class RoundManager : NetworkBehaviour
         BoxCollider reach = cube.AddComponent<BoxCollider>();
         reach.isTrigger = true;
         reach.size = new Vector3(1.5f, 3f, 2f);
-        DoorLock doorLock = cube.AddComponent<DoorLock>();
-        cube.AddComponent<InteractTrigger>().onInteract.AddListener(doorLock.OpenOrCloseDoor);
+        cube.AddComponent<DoorLock>();
+        cube.AddComponent<InteractTrigger>();
         cube.AddComponent<NavMeshObstacle>();
-    }
-
-    private EntranceTeleport MakeEntrance(string name, Vector3 position, bool isEntranceToBuilding)
-    {
-        EntranceTeleport entrance = GameWorld.Make(name, levelRoot.transform, position).AddComponent<EntranceTeleport>();
-        entrance.isEntranceToBuilding = isEntranceToBuilding;
-        entrance.gameObject.AddComponent<InteractTrigger>().onInteract.AddListener(entrance.TeleportPlayer);
-        return entrance;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

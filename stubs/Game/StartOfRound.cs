@@ -27,7 +27,6 @@ public class StartOfRound : NetworkBehaviour
     public ManualCameraRenderer mapScreen;
 
     public SelectableLevel[] levels = new SelectableLevel[0];
-    public int currentLevelID;
     public SelectableLevel currentLevel;
     public int randomMapSeed;
     public bool inShipPhase = true;
@@ -68,7 +67,6 @@ public class StartOfRound : NetworkBehaviour
         }
         inShipPhase = false;
         hangarDoorsClosed = false;
-        currentLevel = levels[currentLevelID];
         randomMapSeed = Random.Range(1, 100000000);
         GameNetworkManager.Instance.gameHasStarted = true;
         TimeOfDay.Instance.StartDay(currentLevel);

@@ -23,7 +23,6 @@ public class TimeOfDay : NetworkBehaviour
     public int startingQuota = 130;
     public int profitQuota = 130;
     public int quotaFulfilled;
-    public int timesFulfilledQuota;
     public int deadlineDays = 3;
     public int daysUntilDeadline = 3;
 
@@ -78,7 +77,6 @@ public class TimeOfDay : NetworkBehaviour
     {
         profitQuota = newProfitQuota;
         quotaFulfilled = 0;
-        timesFulfilledQuota++;
         daysUntilDeadline = deadlineDays;
         Debug.Log("New profit quota: " + newProfitQuota + " (fulfilled " + fulfilledQuota + ", overtime " + overtimeBonus + ")");
     }
@@ -87,7 +85,6 @@ public class TimeOfDay : NetworkBehaviour
     {
         profitQuota = startingQuota;
         quotaFulfilled = 0;
-        timesFulfilledQuota = 0;
         daysUntilDeadline = deadlineDays;
     }
 }

@@ -21,10 +21,5 @@ namespace GraphicsAPI.CustomPostProcessing
         {
             Initialized = true;
         }
-
-        private void OnDestroy()
-        {
-            Initialized = false;
-        }
     }
 }

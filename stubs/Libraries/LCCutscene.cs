@@ -23,13 +23,5 @@ namespace LCCutscene
         {
             Instance = this;
         }
-
-        private void OnDestroy()
-        {
-            if (Instance == this)
-            {
-                Instance = null;
-            }
-        }
     }
 }

@@ -15,7 +15,7 @@ namespace BepInEx
 
         private BepInPlugin Metadata => GetType().GetCustomAttribute<BepInPlugin>();
 
-        public ConfigFile Config => config ?? (config = new ConfigFile(Path.Combine(Paths.ConfigPath, Metadata.GUID + ".cfg"), false));
+        public ConfigFile Config => config ?? (config = new ConfigFile(Path.Combine(Paths.ConfigPath, Metadata.GUID + ".cfg")));
 
         protected ManualLogSource Logger => logger ?? (logger = BepInEx.Logging.Logger.CreateLogSource(Metadata.Name));
     }
@@ -27,13 +27,10 @@ namespace BepInEx
 
         public string Name { get; }
 
-        public Version Version { get; }
-
         public BepInPlugin(string GUID, string Name, string Version)
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = new Version(Version);
         }
     }
 

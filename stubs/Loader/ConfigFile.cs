@@ -15,7 +15,7 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
 
-        public ConfigFile(string configPath, bool saveOnInit)
+        public ConfigFile(string configPath)
         {
             ConfigFilePath = configPath;
             if (File.Exists(configPath))
@@ -39,10 +39,6 @@ namespace BepInEx.Configuration
                         fileValues[(section, line.Substring(0, split).Trim())] = line.Substring(split + 1).Trim();
                     }
                 }
-            }
-            if (saveOnInit)
-            {
-                Save();
             }
         }
 

@@ -39,8 +39,6 @@ namespace BepInEx.Logging
 
         public void LogError(object data) => Log("Error", data);
 
-        public void LogFatal(object data) => Log("Fatal", data);
-
         private void Log(string level, object data)
         {
             string line = "[" + level + ":" + SourceName + "] " + data;

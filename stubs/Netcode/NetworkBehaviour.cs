@@ -27,10 +27,6 @@ namespace Unity.Netcode
             }
         }
 
-        public ulong NetworkObjectId => NetworkObject.NetworkObjectId;
-
-        public ulong OwnerClientId => NetworkObject.OwnerClientId;
-
         public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
 
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
@@ -40,14 +36,6 @@ namespace Unity.Netcode
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
 
         public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
-
-        public virtual void OnNetworkSpawn()
-        {
-        }
-
-        public virtual void OnNetworkDespawn()
-        {
-        }
 
         internal void InitializeVariables()
         {
@@ -107,8 +95,7 @@ namespace Unity.Netcode
 
     public enum RpcDelivery
     {
-        Reliable,
-        Unreliable
+        Reliable
     }
 
     public struct FastBufferWriter

@@ -43,14 +43,6 @@ namespace Unity.Netcode
             Singleton = this;
         }
 
-        private void OnDestroy()
-        {
-            if (Singleton == this)
-            {
-                Singleton = null;
-            }
-        }
-
         public void AddNetworkPrefab(GameObject prefab)
         {
             if (!NetworkConfig.Prefabs.m_Prefabs.Exists(p => p.Prefab == prefab))

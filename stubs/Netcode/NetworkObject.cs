@@ -34,7 +34,6 @@ namespace Unity.Netcode
             foreach (NetworkBehaviour behaviour in OwnBehaviours())
             {
                 behaviour.InitializeVariables();
-                behaviour.OnNetworkSpawn();
             }
         }
 
@@ -45,7 +44,7 @@ namespace Unity.Netcode
             {
                 throw new InvalidOperationException(name + " is not spawned by this server");
             }
-            RemoveSpawned();
+            manager.spawnedObjects.Remove(NetworkObjectId);
             if (destroy)
             {
                 Destroy(gameObject);
@@ -61,16 +60,7 @@ namespace Unity.Netcode
         {
             if (IsSpawned)
             {
-                RemoveSpawned();
-            }
-        }
-
-        private void RemoveSpawned()
-        {
-            NetworkManager.spawnedObjects.Remove(NetworkObjectId);
-            foreach (NetworkBehaviour behaviour in OwnBehaviours())
-            {
-                behaviour.OnNetworkDespawn();
+                NetworkManager.spawnedObjects.Remove(NetworkObjectId);
             }
         }
 
