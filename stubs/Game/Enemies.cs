@@ -94,7 +94,6 @@ public class FlowermanAI : EnemyAI
         FinishKillAnimation(true);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void FinishKillAnimation(bool carryingBody)
     {
         inKillAnimation = false;

@@ -1,6 +1,5 @@
 // Stand-in for the host game: the enemy base (interval AI, behaviour states, moving its agent toward a target, hits and death)
 using System.Linq;
-using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
@@ -55,7 +54,6 @@ public abstract class EnemyAI : NetworkBehaviour
     }
 
     // Each interval the agent heads for the target player, or for the destination.
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void DoAIInterval()
     {
         if (movingTowardsTargetPlayer && targetPlayer != null)
@@ -113,7 +111,6 @@ public abstract class EnemyAI : NetworkBehaviour
             .FirstOrDefault();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void HitEnemy(int force = 1, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
     {
         if (isEnemyDead)
@@ -127,7 +124,6 @@ public abstract class EnemyAI : NetworkBehaviour
         }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void KillEnemy(bool destroy = false)
     {
         isEnemyDead = true;

@@ -155,7 +155,7 @@ public static class GameWorld
         settings.playerInput = settings.gameObject.AddComponent<PlayerInput>();
         settings.playerInput.actions = new InputActionAsset { name = "InputActions" };
         InputActionMap movement = settings.playerInput.actions.AddActionMap("Movement");
-        foreach (string action in new[] { "Sprint", "Jump", "Interact" })
+        foreach (string action in new[] { "Sprint", "Jump" })
         {
             movement.AddAction(action).Enable();
         }

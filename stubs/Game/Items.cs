@@ -1,5 +1,4 @@
 // Stand-in for the host game: grabbable items (held, pocketed, dropped, following their parent) and the items the plug-in reads
-using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
@@ -30,7 +29,6 @@ public class GrabbableObject : NetworkBehaviour
         }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void EquipItem()
     {
         isPocketed = false;
@@ -38,14 +36,12 @@ public class GrabbableObject : NetworkBehaviour
     }
 
     // Into a pocket: hidden until equipped again.
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void PocketItem()
     {
         isPocketed = true;
         gameObject.SetActive(false);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void DiscardItem()
     {
         gameObject.SetActive(true);

@@ -63,7 +63,6 @@ namespace GameNetcodeStuff
             insanityLevel = Mathf.Clamp(insanityLevel + (alone ? Time.deltaTime : -Time.deltaTime), 0f, maxInsanityLevel);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DamagePlayer(int damageNumber, bool hasDamageSFX = true, bool callRPC = true, CauseOfDeath causeOfDeath = CauseOfDeath.Unknown, int deathAnimation = 0, bool fallDamage = false, Vector3 force = default(Vector3))
         {
             if (isPlayerDead || !isPlayerControlled)
@@ -110,8 +109,6 @@ namespace GameNetcodeStuff
             body.transform.position = transform.position;
             body.transform.rotation = transform.rotation;
             deadBody = body.AddComponent<DeadBodyInfo>();
-            deadBody.playerScript = this;
-            deadBody.causeOfDeath = causeOfDeath;
             deadBody.bodyParts = new Rigidbody[parts.Length];
             for (int i = 0; i < parts.Length; i++)
             {
@@ -128,7 +125,6 @@ namespace GameNetcodeStuff
             deadBody.grabBodyObject = grab.AddComponent<GrabbableObject>();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void TeleportPlayer(Vector3 pos, bool withRotation = false, float rot = 0f, bool allowInteractTrigger = false, bool enableController = true)
         {
             transform.position = pos;
@@ -191,7 +187,6 @@ namespace GameNetcodeStuff
             item.EquipItem();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DiscardHeldObject(bool placeObject = false, NetworkObject parentObjectTo = null, Vector3 placePosition = default(Vector3), bool matchRotationOfParent = true)
         {
             if (currentlyHeldObjectServer == null)
@@ -237,8 +232,6 @@ public class PlayerActions
 
 public class DeadBodyInfo : MonoBehaviour
 {
-    public GameNetcodeStuff.PlayerControllerB playerScript;
-    public CauseOfDeath causeOfDeath;
     public Rigidbody[] bodyParts;
     public Transform attachedTo;
     public Rigidbody attachedLimb;

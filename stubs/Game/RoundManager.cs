@@ -276,10 +276,10 @@ public class RoundManager : NetworkBehaviour
         return pos;
     }
 
-    public Vector3 GetRandomPositionInRadius(Vector3 pos, float minRadius, float maxRadius, System.Random randomGen = null)
+    public Vector3 GetRandomPositionInRadius(Vector3 pos, float minRadius, float maxRadius)
     {
-        float angle = randomGen != null ? (float)randomGen.NextDouble() * 2f * Mathf.PI : Random.Range(0f, 2f * Mathf.PI);
-        float distance = randomGen != null ? minRadius + (float)randomGen.NextDouble() * (maxRadius - minRadius) : Random.Range(minRadius, maxRadius);
+        float angle = Random.Range(0f, 2f * Mathf.PI);
+        float distance = Random.Range(minRadius, maxRadius);
         return pos + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * distance;
     }
 

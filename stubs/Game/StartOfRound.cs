@@ -12,7 +12,6 @@ public class StartOfRound : NetworkBehaviour
 
     public PlayerControllerB[] allPlayerScripts = new PlayerControllerB[0];
     public PlayerControllerB localPlayerController;
-    public int livingPlayers;
     public bool allPlayersDead;
     public int collidersAndRoomMaskAndDefault;
 
@@ -44,7 +43,6 @@ public class StartOfRound : NetworkBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Start()
     {
-        livingPlayers = allPlayerScripts.Count(x => x.isPlayerControlled && !x.isPlayerDead);
         mapScreen.targetedPlayer = localPlayerController;
     }
 
@@ -116,8 +114,7 @@ public class StartOfRound : NetworkBehaviour
 
     public void PlayerHasDied()
     {
-        livingPlayers = allPlayerScripts.Count(x => x.isPlayerControlled && !x.isPlayerDead);
-        allPlayersDead = livingPlayers == 0;
+        allPlayersDead = !allPlayerScripts.Any(x => x.isPlayerControlled && !x.isPlayerDead);
     }
 
     // Every connected player (controlled, or dead this round) is back on the ship, alive.

@@ -27,15 +27,11 @@ namespace Unity.Netcode
             }
         }
 
-        public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
-
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
 
         public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
 
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
-
-        public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
 
         internal void InitializeVariables()
         {
