@@ -12,7 +12,6 @@ public class StartOfRound : NetworkBehaviour
 
     public PlayerControllerB[] allPlayerScripts = new PlayerControllerB[0];
     public PlayerControllerB localPlayerController;
-    public int livingPlayers;
     public bool allPlayersDead;
     public int collidersAndRoomMaskAndDefault;
 
@@ -27,7 +26,6 @@ public class StartOfRound : NetworkBehaviour
     public ManualCameraRenderer mapScreen;
 
     public SelectableLevel[] levels = new SelectableLevel[0];
-    public int currentLevelID;
     public SelectableLevel currentLevel;
     public int randomMapSeed;
     public bool inShipPhase = true;
@@ -45,7 +43,6 @@ public class StartOfRound : NetworkBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Start()
     {
-        livingPlayers = allPlayerScripts.Count(x => x.isPlayerControlled && !x.isPlayerDead);
         mapScreen.targetedPlayer = localPlayerController;
     }
 
@@ -68,7 +65,6 @@ public class StartOfRound : NetworkBehaviour
         }
         inShipPhase = false;
         hangarDoorsClosed = false;
-        currentLevel = levels[currentLevelID];
         randomMapSeed = Random.Range(1, 100000000);
         GameNetworkManager.Instance.gameHasStarted = true;
         TimeOfDay.Instance.StartDay(currentLevel);
@@ -118,8 +114,7 @@ public class StartOfRound : NetworkBehaviour
 
     public void PlayerHasDied()
     {
-        livingPlayers = allPlayerScripts.Count(x => x.isPlayerControlled && !x.isPlayerDead);
-        allPlayersDead = livingPlayers == 0;
+        allPlayersDead = !allPlayerScripts.Any(x => x.isPlayerControlled && !x.isPlayerDead);
     }
 
     // Every connected player (controlled, or dead this round) is back on the ship, alive.

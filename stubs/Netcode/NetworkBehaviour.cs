@@ -27,27 +27,11 @@ namespace Unity.Netcode
             }
         }
 
-        public ulong NetworkObjectId => NetworkObject.NetworkObjectId;
-
-        public ulong OwnerClientId => NetworkObject.OwnerClientId;
-
-        public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
-
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
 
         public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
 
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
-
-        public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
-
-        public virtual void OnNetworkSpawn()
-        {
-        }
-
-        public virtual void OnNetworkDespawn()
-        {
-        }
 
         internal void InitializeVariables()
         {
@@ -107,8 +91,7 @@ namespace Unity.Netcode
 
     public enum RpcDelivery
     {
-        Reliable,
-        Unreliable
+        Reliable
     }
 
     public struct FastBufferWriter
