@@ -246,7 +246,8 @@ namespace DiversityRemastered
         }
 
         /// <summary>
-        /// End of round: the lists of the level's things are cleared and every player is reset.
+        /// End of round: the lists of the level's things and the manager's enemies are cleared and
+        /// every player is reset.
         /// </summary>
         public static void ResetRound()
         {
@@ -255,6 +256,7 @@ namespace DiversityRemastered
             currentBlobs.Clear();
             currentDogs.Clear();
             dogsLinePLayed = false;
+            DiversityAIManager.Instance.ClearEnemies();
 
             foreach (PlayerControllerB player in StartOfRound.Instance.allPlayerScripts)
             {

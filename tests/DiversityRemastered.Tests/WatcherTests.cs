@@ -89,6 +89,21 @@ namespace DiversityRemastered.Tests
         }
 
         [Fact]
+        public void TheNextDaysBatchSpawnsANewWatcherAndTheOldOneIsGone()
+        {
+            Land();
+            NextHour("S", 0, 0.99f);
+            var first = Object.FindObjectsOfType<WatcherAI>().Single();
+            StartOfRound.Instance.ShipLeave();
+            Engine.Step(1f);
+            StartOfRound.Instance.StartGame();
+            Engine.Frame();
+            NextHour("S", 0, 0.99f);
+            Assert.False(first);
+            Assert.True(Object.FindObjectsOfType<WatcherAI>().Single().NetworkObject.IsSpawned);
+        }
+
+        [Fact]
         public void NoEntrySpawnsNoneButACustomEnemySpawnsAsManyAsTheBatch()
         {
             Game.Start();
@@ -169,6 +184,7 @@ namespace DiversityRemastered.Tests
                 Engine.Step(8f);
             }
             Assert.True(angered > 0 && left > 0);
+            Assert.False(Logged("Watcher is dead!"));
             var disk = Object.FindObjectsOfType<FloppyDisk>().First();
             Assert.True(disk.name.StartsWith("Sub-30") && disk.type == DiskType.Watcher);
         }
