@@ -127,7 +127,7 @@ namespace DiversityRemastered.Tests
         }
 
         [Fact]
-        public void AKidnappedPlayerBreaksOutThroughTheDoorAfter25Interacts()
+        public void AKidnappedPlayerBreaksOutThroughTheDoorAfter25InteractsAndAHauntDarkensAgain()
         {
             Vector3 taken = Kidnap();
             PlayerRevamp revamp = Player.GetComponent<PlayerRevamp>();
@@ -149,6 +149,11 @@ namespace DiversityRemastered.Tests
             Assert.False(revamp.kidnapped);
             Assert.True(Vector3.Distance(Player.transform.position, taken) < 0.5f);
             Assert.True(Player.transform.Find("Misc/MapDot").gameObject.activeSelf);
+
+            // A haunt after the break-out darkens the screen again, once the kidnap's fade would be over.
+            revamp.dressGirlHaunt = true;
+            Engine.Step(10f);
+            Assert.True(DiversityManager.black.weight > 0f);
         }
 
         [Fact]

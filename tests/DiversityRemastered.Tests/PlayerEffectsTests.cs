@@ -146,6 +146,7 @@ namespace DiversityRemastered.Tests
             {
                 PlayerRevamp revamp = player.GetComponent<PlayerRevamp>();
                 revamp.kidnapped = true;
+                revamp.kidnapSequence = true;
                 revamp.insaneMultiplier = 0.8f;
                 revamp.nearbySounds.Add(Vector3.one);
                 revamp.ToggleRadarDot(false);
@@ -158,7 +159,7 @@ namespace DiversityRemastered.Tests
             foreach (PlayerControllerB player in StartOfRound.Instance.allPlayerScripts)
             {
                 PlayerRevamp revamp = player.GetComponent<PlayerRevamp>();
-                Assert.False(revamp.kidnapped);
+                Assert.False(revamp.kidnapped || revamp.kidnapSequence);
                 Assert.Equal(0f, revamp.insaneMultiplier);
                 Assert.Empty(revamp.nearbySounds);
                 Assert.True(player.mapRadarDotAnimator.gameObject.activeSelf);

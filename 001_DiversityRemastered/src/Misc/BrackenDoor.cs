@@ -34,6 +34,7 @@ namespace DiversityRemastered.Misc
                 }
 
                 playerRevamp.kidnapped = false;
+                playerRevamp.kidnapSequence = false;
                 player.JumpToFearLevel(1f);
 
                 player.gameObject.transform.Find("Misc").Find("MapDot").gameObject.SetActive(true);

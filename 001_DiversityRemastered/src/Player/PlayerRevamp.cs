@@ -728,6 +728,7 @@ public class PlayerRevamp : NetworkBehaviour
         updated = false;
         nearbySounds.Clear();
         kidnapped = false;
+        kidnapSequence = false;
         inStairs = false;
         inMaze = false;
         insaneMultiplier = 0f;
