@@ -138,6 +138,18 @@ namespace DiversityRemastered
                     DiversityAIManager.AddEnemyToLevel(watcher, level, 20);
             }
 
+            // The walker joins each moon's inside enemies once, with the rarity of the list's first enemy.
+            if (Configuration.walker.Value)
+            {
+                EnemyType walker = ContentLoader.MainAssets.LoadAsset<EnemyType>("Assets/custom/diversity/walker/WalkerType.asset");
+                foreach (SelectableLevel level in StartOfRound.Instance.levels)
+                {
+                    SpawnableEnemyWithRarity firstEnemy = level.Enemies.FirstOrDefault();
+                    if (firstEnemy != null && level.Enemies.All(x => x.enemyType != walker))
+                        level.Enemies.Add(new SpawnableEnemyWithRarity { enemyType = walker, rarity = firstEnemy.rarity });
+                }
+            }
+
             Diversity.mls.LogDebug("Game is setup!");
         }
 

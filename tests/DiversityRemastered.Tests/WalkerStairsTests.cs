@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using DiversityRemastered.Items;
 using DiversityRemastered.Misc;
 using DiversityRemastered.Monsters;
 using DiversityRemastered.Player;
@@ -54,6 +55,21 @@ namespace DiversityRemastered.Tests
         }
 
         private static int Contacts(LongBoiAI w) => (int)typeof(LongBoiAI).GetField("contactAmount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
+
+        [Fact]
+        public void HourlySpawnsPickTheWalkerOnlyWithItsSettingOn()
+        {
+            if (Configuration.walker == null) Game.Start();
+            foreach (bool on in new[] { false, true })
+            {
+                Configuration.walker.Value = on;
+                try { Game.Start(); }
+                finally { Configuration.walker.Value = true; }
+                S.StartGame();
+                S.currentLevel.Enemies.ForEach(x => x.rarity = x.enemyType.enemyName == "Walker" ? 1 : 0);
+                Assert.Equal(on, Until(() => Object.FindObjectOfType<LongBoiAI>() != null, 60f));
+            }
+        }
 
         [Fact]
         public void WalkerHauntsTheLeastInsaneLurksAndChasesFromOutOfSight() => Round(() =>
@@ -234,6 +250,15 @@ namespace DiversityRemastered.Tests
             Assert.False(DiversityManager.cameraFSPass.enabled);
             Assert.Equal(0, P(0).isMovementHindered);
             Assert.True(IngamePlayerSettings.Instance.playerInput.actions.FindAction("Sprint", false).enabled);
+        });
+
+        [Fact]
+        public void ASecondTripToTheStairsDespawnsTheFirstStairsHiddenDisk() => Round(() =>
+        {
+            FloppyDisk disk = Stairs().eyeDisk;
+            Assert.False(disk.gameObject.activeSelf);
+            Stairs();
+            Assert.False(disk);
         });
 
         [Fact]

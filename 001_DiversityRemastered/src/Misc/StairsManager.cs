@@ -241,7 +241,7 @@ namespace DiversityRemastered.Misc
             {
                 if (eyeDisk)
                 {
-                    NetworkObject eyeDiskNetworkObj = eyeDisk.gameObject.GetComponentInChildren<NetworkObject>();
+                    NetworkObject eyeDiskNetworkObj = eyeDisk.gameObject.GetComponentInChildren<NetworkObject>(true);
                     if (eyeDiskNetworkObj.IsSpawned) eyeDiskNetworkObj.Despawn();
                 }
             }
