@@ -7,6 +7,7 @@ using DiversityRemastered.Misc;
 using DiversityRemastered.Player;
 using DiversityRemastered.ScriptableObjects;
 using GameNetcodeStuff;
+using GraphicsAPI.CustomPostProcessing;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
@@ -73,8 +74,8 @@ namespace DiversityRemastered
         {
             Diversity.mls.LogDebug("Setting up the game...");
 
-            // Full-screen passes, each with its own copy of the bundle material so the values set
-            // during a session don't stay on the asset.
+            // Full-screen passes from the post-processing library, each with its own copy of the
+            // bundle material so the values set during a session don't stay on the asset.
             fullscreenPass = CreatePass("Sinking", true);
             fullscreenPass2 = CreatePass("Glitch", true);
             cameraFSPass = CreatePass("Camera", false);
@@ -85,9 +86,11 @@ namespace DiversityRemastered
             haunted = volumes.AddComponent<Volume>();
             haunted.isGlobal = true;
             haunted.weight = 0f;
+            haunted.sharedProfile = ContentLoader.MainAssets.LoadAsset<VolumeProfile>("Assets/custom/diversity/volumes/Haunted.asset");
             black = volumes.AddComponent<Volume>();
             black.isGlobal = true;
             black.weight = 0f;
+            black.sharedProfile = ContentLoader.MainAssets.LoadAsset<VolumeProfile>("Assets/custom/diversity/volumes/Black.asset");
             Diversity.mls.LogDebug("Effects are setup!");
 
             // Tip text and click bars, hidden until a player looks at something to break out of.
@@ -155,10 +158,9 @@ namespace DiversityRemastered
 
         private static FullScreenCustomPass CreatePass(string name, bool enabled)
         {
-            FullScreenCustomPass pass = new FullScreenCustomPass();
-            pass.fullscreenPassMaterial = new Material(ContentLoader.MainAssets.LoadAsset<Material>($"Assets/custom/diversity/shaders/{name}.mat"));
-            pass.enabled = enabled;
-            return pass;
+            Material material = new Material(ContentLoader.MainAssets.LoadAsset<Material>($"Assets/custom/diversity/shaders/{name}.mat"));
+            PostProcess postProcess = new PostProcess(name, material) { InjectionType = InjectionType.AfterPostProcess, Enabled = enabled };
+            return CustomPostProcessingManager.Instance.AddPostProcess(postProcess);
         }
 
         /// <summary>

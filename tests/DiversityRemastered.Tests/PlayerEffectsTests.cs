@@ -2,7 +2,9 @@ using System;
 using DiversityRemastered.Misc;
 using DiversityRemastered.Player;
 using GameNetcodeStuff;
+using GraphicsAPI.CustomPostProcessing;
 using UnityEngine;
+using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -15,6 +17,9 @@ namespace DiversityRemastered.Tests
             Game.Start();
             return StartOfRound.Instance.localPlayerController.GetComponent<PlayerRevamp>();
         }
+
+        // The effects are read from the passes that the post-processing library holds.
+        private static FullScreenCustomPass Pass(string name) => CustomPostProcessingManager.Instance.passes[name];
 
         private static bool Shown(int index)
         {
@@ -36,20 +41,20 @@ namespace DiversityRemastered.Tests
 
             StepUntil(() => DiversityManager.blinkingTime == 1f, 0.5f);
             Engine.Frame();
-            Assert.Equal(1f, DiversityManager.closedIntensity);
+            Assert.Equal(1f, Pass("Blink").fullscreenPassMaterial.GetFloat("_close"));
             Assert.False(DiversityManager.blinking);
 
             StepUntil(() => DiversityManager.blinkingTime == 0f, 0.5f);
             Engine.Frame();
             Assert.Equal(0f, DiversityManager.closedIntensity);
-            Assert.Equal(0f, DiversityManager.eyeFSPass.fullscreenPassMaterial.GetFloat("_close"));
+            Assert.Equal(0f, Pass("Blink").fullscreenPassMaterial.GetFloat("_close"));
         }
 
         [Fact]
         public void HudEffectsEaseTowardTheirTargets()
         {
             PlayerRevamp revamp = Local();
-            Material camera = DiversityManager.cameraFSPass.fullscreenPassMaterial;
+            Material camera = Pass("Camera").fullscreenPassMaterial;
             revamp.dressGirlHaunt = true;
             DiversityManager.shakeIntensity = 1f;
             DiversityManager.staticIntensity = 1f;
@@ -73,6 +78,17 @@ namespace DiversityRemastered.Tests
         }
 
         [Fact]
+        public void SinkingDarkensTheScreenThroughTheBlackProfileAndTheSinkingPass()
+        {
+            PlayerRevamp revamp = Local();
+            revamp.sinkingFromWalker = true;
+            Engine.Step(4f);
+            Assert.InRange(Pass("Sinking").fullscreenPassMaterial.GetFloat("_intensity"), 0.45f, 0.55f);
+            Assert.InRange(DiversityManager.black.weight, 0.4f, 0.5f);
+            Assert.Equal("Black", DiversityManager.black.sharedProfile.name);
+        }
+
+        [Fact]
         public void InsanePlayerHallucinatesThenComesBack()
         {
             PlayerRevamp revamp = Local();
@@ -83,7 +99,7 @@ namespace DiversityRemastered.Tests
             Engine.Frame();
             Assert.Equal("Sound_Eerie", DiversitySoundManager.walkerEerie.name);
             Assert.True(DiversitySoundManager.walkerEerie.isPlaying);
-            Assert.True(DiversityManager.walkerFSPass.enabled);
+            Assert.True(Pass("Stain").enabled);
             Assert.False(Shown(1));
             Assert.True(Shown(0));
             Assert.True(DiversityManager.walkerDoor.activeSelf);
@@ -91,7 +107,7 @@ namespace DiversityRemastered.Tests
             StepUntil(() => !revamp.goingInsane, 6f);
             Assert.True(Shown(1));
             Assert.False(DiversityManager.walkerDoor.activeSelf);
-            Assert.False(DiversityManager.walkerFSPass.enabled);
+            Assert.False(Pass("Stain").enabled);
             Assert.False(DiversitySoundManager.walkerEerie);
         }
 
@@ -119,7 +135,7 @@ namespace DiversityRemastered.Tests
             revamp.inMaze = true;
             revamp.dressGirlHaunt = true;
             Engine.Step(0.5f);
-            Assert.True(DiversityManager.mazeAudio.isPlaying && DiversityManager.walkerFSPass.enabled);
+            Assert.True(DiversityManager.mazeAudio.isPlaying && Pass("Stain").enabled);
             Assert.True(DiversityManager.black.weight > 0f);
             DiversityManager.TogglePlayers(false);
             DiversityManager.ToggleEffects(false);
@@ -129,7 +145,7 @@ namespace DiversityRemastered.Tests
             Assert.False(revamp.inMaze || revamp.dressGirlHaunt);
             Assert.True(Shown(1));
             Assert.False(DiversityManager.mazeAudio.isPlaying);
-            Assert.False(DiversityManager.walkerFSPass.enabled);
+            Assert.False(Pass("Stain").enabled);
             Assert.Equal(0f, DiversityManager.black.weight);
             Assert.Equal(0f, DiversityManager.hauntedIntensity);
             Assert.True(HUDManager.Instance.HUDContainer.activeSelf);
