@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator bools and triggers, speed, and the clip events that a trigger's entry plays
+// Stand-in for the Unity engine: Animator bools and triggers, speed, and the clip events that a trigger's entry plays and a bool's looping clip plays each loop
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -9,25 +9,37 @@ namespace UnityEngine
     {
     }
 
-    // One clip event of a trigger's entry: `method` is called `time` seconds (clip time) after the trigger.
+    // One clip event of a trigger's entry or of a bool's looping clip: `method` is called `time` seconds
+    // (clip time) after the trigger, or into each loop.
     [Serializable]
     internal class AnimatorEvent
     {
-        public string trigger;
+        public string parameter;
         public float time;
         public string method;
+    }
+
+    // The looping clip that plays while a bool holds, `length` seconds (clip time) a loop; its events are the bool's.
+    [Serializable]
+    internal class AnimatorLoop
+    {
+        public string parameter;
+        public float length;
     }
 
     public class Animator : Behaviour
     {
         public float speed = 1f;
 
-        // The clip events, from the bundle data.
+        // The clip events and the bools' looping clips, from the bundle data.
         internal AnimatorEvent[] events = new AnimatorEvent[0];
+        internal AnimatorLoop[] loops = new AnimatorLoop[0];
 
         [NonSerialized] private readonly Dictionary<string, bool> parameters = new Dictionary<string, bool>();
         [NonSerialized] private readonly List<AnimatorEvent> pending = new List<AnimatorEvent>();
         [NonSerialized] private float clipTime;
+        [NonSerialized] private AnimatorLoop loop;
+        [NonSerialized] private float loopTime;
 
         private static readonly List<Animator> playing = new List<Animator>();
 
@@ -44,7 +56,7 @@ namespace UnityEngine
             clipTime = 0f;
             foreach (AnimatorEvent e in events)
             {
-                if (e.trigger == name)
+                if (e.parameter == name)
                 {
                     pending.Add(e);
                 }
@@ -58,6 +70,16 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value)
         {
+            AnimatorLoop entered = Array.Find(loops, l => l.parameter == name);
+            if (value && entered != null && !GetBool(name))
+            {
+                loop = entered;
+                loopTime = 0f;
+                if (!playing.Contains(this))
+                {
+                    playing.Add(this);
+                }
+            }
             parameters[name] = value;
         }
 
@@ -66,12 +88,14 @@ namespace UnityEngine
             return parameters.TryGetValue(name, out bool value) && value;
         }
 
-        // Advances the clip of each triggered animator by its speed and fires the events it passes.
+        private bool Looping => loop != null && GetBool(loop.parameter);
+
+        // Advances the clip of each triggered or looping animator by its speed and fires the events it passes.
         private static void Tick()
         {
             foreach (Animator a in playing.ToArray())
             {
-                if (!a || a.pending.Count == 0)
+                if (!a || (a.pending.Count == 0 && !a.Looping))
                 {
                     playing.Remove(a);
                     continue;
@@ -80,12 +104,31 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                a.clipTime += Time.deltaTime * a.speed;
+                float step = Time.deltaTime * a.speed;
+                a.clipTime += step;
                 while (a.pending.Count > 0 && a.pending[0].time <= a.clipTime + 1e-4f)
                 {
                     AnimatorEvent e = a.pending[0];
                     a.pending.RemoveAt(0);
                     a.Fire(e.method);
+                }
+                if (a.Looping)
+                {
+                    a.PlayLoop(step);
+                }
+            }
+        }
+
+        // Fires the looping clip's events that this step passes, in this loop or at the start of the next.
+        private void PlayLoop(float step)
+        {
+            float from = loopTime;
+            loopTime = (from + step) % loop.length;
+            foreach (AnimatorEvent e in events)
+            {
+                if (e.parameter == loop.parameter && (e.time > from ? e.time : e.time + loop.length) <= from + step)
+                {
+                    Fire(e.method);
                 }
             }
         }

@@ -188,15 +188,15 @@ namespace UnityEngine
             return go;
         }
 
-        // "events": { "Trigger": [ [seconds, "Method"], ... ] }
+        // "events": { "Trigger or bool": [ [seconds, "Method"], ... ] }
         private static AnimatorEvent[] ReadEvents(JsonElement events)
         {
             var result = new List<AnimatorEvent>();
-            foreach (JsonProperty trigger in events.EnumerateObject())
+            foreach (JsonProperty parameter in events.EnumerateObject())
             {
-                foreach (JsonElement e in trigger.Value.EnumerateArray())
+                foreach (JsonElement e in parameter.Value.EnumerateArray())
                 {
-                    result.Add(new AnimatorEvent { trigger = trigger.Name, time = e[0].GetSingle(), method = e[1].GetString() });
+                    result.Add(new AnimatorEvent { parameter = parameter.Name, time = e[0].GetSingle(), method = e[1].GetString() });
                 }
             }
             return result.ToArray();

@@ -1,4 +1,4 @@
-// Stand-in for the host game: the enemy base (interval AI, behaviour states, moving its agent toward a target, hits and death)
+// Stand-in for the host game: the enemy base (interval AI, behaviour states, moving its agent toward a target, hits and death) and the collision detect that passes a player's touch to it
 using System.Linq;
 using GameNetcodeStuff;
 using Unity.Netcode;
@@ -145,12 +145,18 @@ public abstract class EnemyAI : NetworkBehaviour
     public virtual void DetectNoise(Vector3 noisePosition, float noiseLoudness, int timesPlayedInOneSpot = 0, int noiseID = 0)
     {
     }
+}
+
+// Beside an enemy's touch trigger (on a child of the enemy): passes a player's touch to the enemy.
+public class EnemyAICollisionDetect : MonoBehaviour
+{
+    public EnemyAI mainScript;
 
     private void OnTriggerEnter(Collider other)
     {
-        if (!isEnemyDead && other.CompareTag("Player"))
+        if (!mainScript.isEnemyDead && other.CompareTag("Player"))
         {
-            OnCollideWithPlayer(other);
+            mainScript.OnCollideWithPlayer(other);
         }
     }
 }

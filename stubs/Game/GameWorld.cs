@@ -48,11 +48,12 @@ public static class GameWorld
         prefab.AddComponent<NetworkObject>();
         NavMeshAgent agent = prefab.AddComponent<NavMeshAgent>();
         agent.speed = speed;
-        BoxCollider touch = prefab.AddComponent<BoxCollider>();
-        touch.isTrigger = true;
-        touch.center = new Vector3(0f, 1f, 0f);
-        touch.size = new Vector3(1f, 2f, 1f);
         T ai = prefab.AddComponent<T>();
+        GameObject touch = Make("Touch", prefab.transform, new Vector3(0f, 1f, 0f), null, "Enemies");
+        BoxCollider trigger = touch.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(1f, 2f, 1f);
+        touch.AddComponent<EnemyAICollisionDetect>().mainScript = ai;
         ai.agent = agent;
         ai.creatureAnimator = prefab.AddComponent<Animator>();
         ai.eye = Make("Eye", prefab.transform, new Vector3(0f, 1.6f, 0.2f)).transform;

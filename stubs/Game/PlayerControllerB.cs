@@ -1,4 +1,5 @@
 // Stand-in for the host game: the player (health, death and body, teleport, held items, sight, insanity)
+using System.Collections;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Unity.Netcode;
@@ -166,7 +167,8 @@ namespace GameNetcodeStuff
             gameplayCamera.transform.localEulerAngles = new Vector3(cameraPitch, 0f, 0f);
         }
 
-        // What the player's interact does on an item in reach: it goes to a free slot and into the hand.
+        // What the player's interact does on an item in reach: it goes to a free slot at once, and into
+        // the hand when the grab animation ends.
         public void GrabObject(GrabbableObject item)
         {
             int slot = System.Array.IndexOf(ItemSlots, null);
@@ -181,10 +183,19 @@ namespace GameNetcodeStuff
             ItemSlots[slot] = item;
             item.playerHeldBy = this;
             item.isHeld = true;
-            item.parentObject = serverItemHolder;
             currentlyHeldObjectServer = item;
             currentlyHeldObject = item;
             item.EquipItem();
+            StartCoroutine(GrabAnimation(item));
+        }
+
+        private IEnumerator GrabAnimation(GrabbableObject item)
+        {
+            yield return new WaitForSeconds(0.1f);
+            if (item.playerHeldBy == this)
+            {
+                item.parentObject = serverItemHolder;
+            }
         }
 
         public void DiscardHeldObject(bool placeObject = false, NetworkObject parentObjectTo = null, Vector3 placePosition = default(Vector3), bool matchRotationOfParent = true)

@@ -73,6 +73,19 @@ namespace DiversityRemastered.Tests
         }
 
         [Fact]
+        public void ADiskTakenBackFromTheReaderFollowsTheHand()
+        {
+            Game.Start();
+            FloppyDisk disk = Disk("Sub-30");
+            Insert(disk);
+            Engine.Step(7f + disk.clip.length);
+            Player.GrabObject(disk);
+            Player.transform.position += new Vector3(4f, 0f, 0f);
+            Engine.Step(0.5f);
+            Assert.True(Vector3.Distance(Player.serverItemHolder.position, disk.transform.position) < 0.01f);
+        }
+
+        [Fact]
         public void TheSoundtrackDiskPlaysItsVideo()
         {
             Game.Start();

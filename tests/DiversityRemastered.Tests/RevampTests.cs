@@ -98,6 +98,21 @@ namespace DiversityRemastered.Tests
         }
 
         [Fact]
+        public void AnotherPlayerLookingAtTheCentipedeFreesTheClungPlayer()
+        {
+            Game.Start();
+            CentipedeAI centipede = Spawn<CentipedeAI>("Centipede", Player(1).transform.position);
+            Engine.Step(0.1f);
+            Player(0).TeleportPlayer(Player(1).transform.position + new Vector3(2f, 0f, 0.45f), true, -90f);
+            for (int i = 0; i < Configuration.clickAmount.Value; i++)
+            {
+                Player(0).playerActions.Movement.Interact.Press();
+                Engine.Step(0.04f);
+            }
+            Assert.Null(centipede.clingingToPlayer);
+        }
+
+        [Fact]
         public void DressGirlTalksThroughSwitchedOnWalkieTalkies()
         {
             float frequency = Configuration.walkieTalkieFrequency.Value;

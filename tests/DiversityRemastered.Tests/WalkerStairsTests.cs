@@ -106,6 +106,18 @@ namespace DiversityRemastered.Tests
         });
 
         [Fact]
+        public void TheWalkingWalkerPlaysFootstepsToTheHauntedPlayerWhoSeesIt() => Round(() =>
+        {
+            LongBoiAI w = Walker(0f, 20f, Room0);
+            Assert.True(Until(() => w.currentBehaviourStateIndex == 2, 25f));
+            Assert.True(Until(() =>
+            {
+                P(0).transform.LookAt(w.transform);
+                return DiversitySoundManager.Instance.current3Daudios.Any(x => x.name == "Sound_WalkerFootStep");
+            }, 10f));
+        });
+
+        [Fact]
         public void WalkerBashesAClosedSteelDoorAndKillsThePlayerNextToIt() => Round(() =>
         {
             Walker(30f, 0f, RoundManager.FacilityOrigin + new Vector3(9f, 0f, 0f));
