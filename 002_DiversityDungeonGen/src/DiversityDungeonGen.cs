@@ -216,13 +216,17 @@ namespace DiversityDungeonGen
                     var tile = Instantiate(tileObject, link.transform.position, link.transform.rotation);
                     ShouldThisTileStay(tile, link, dTile);
                 }
-                else
+                else if (RegisteredTiles.Union(Instance.tiles.ToList()).Any(CanUseThisTile))
                 {
                     CreateRandomTile(link,dTile);
                 }
+                else
+                {
+                    tileObject = null;
+                }
                
             }           
-            else
+            if (tileObject == null)
             {
                 link.closed = true;
                 if (link.wall)
@@ -311,7 +315,7 @@ namespace DiversityDungeonGen
 
         GameObject SelectTile()
         {            
-            GameObject[] mandTiles = (RegisteredTiles.Union(Instance.tiles.ToList()).Where(x => x.GetComponent<DungeonTile>().isMandatory)).Where(x => CurrentDungeon.tiles.Any(y => x = y)).ToArray();
+            GameObject[] mandTiles = (RegisteredTiles.Union(Instance.tiles.ToList()).Where(x => x.GetComponent<DungeonTile>().isMandatory)).Where(x => !CurrentDungeon.tiles.Any(y => y.GetComponent<DungeonTile>().tileName == x.GetComponent<DungeonTile>().tileName)).ToArray();
             if (SpaceLeft() <= mandTiles.Length && mandTiles.Length > 0)
             {                
                 return mandTiles[Random.Range(0, mandTiles.Length)];

@@ -95,6 +95,17 @@ namespace DiversityRemastered.Tests
             Generate(3, start, 400);
 
             Assert.Equal(2, Gen.CurrentDungeon.tiles.Count(t => t.name.StartsWith("Cross")));
+
+            // With every tile at its maximum, the links left are walled off.
+            DungeonTile hall = Tile("Hall", Vector3.zero, new Vector3(0f, 0f, 10f));
+            hall.isLimited = true;
+            hall.maxAmount = 1;
+            Gen.Instance.tiles = new[] { Engine.MakeAsset(hall.gameObject) };
+            start = Tile("Start", new Vector3(0f, 0f, 20f), new Vector3(30f, 0f, 20f));
+            Generate(1, start, 400);
+
+            Assert.Equal(new[] { "Start", "Hall(Clone)" }, Gen.CurrentDungeon.tiles.Select(t => t.name));
+            Assert.True(start.tileLinks[1].closed && start.tileLinks[1].wall.activeSelf);
         }
 
         [Fact]
@@ -121,6 +132,14 @@ namespace DiversityRemastered.Tests
             Generate(1, Tile("Start", new Vector3(0f, 0f, 20f)), 100);
 
             Assert.Equal(new[] { "Start", "End(Clone)" }, Gen.CurrentDungeon.tiles.Select(t => t.name));
+
+            // Two mandatory tiles for the last two links: each is placed once.
+            DungeonTile other = Tile("Other", Vector3.zero);
+            other.isMandatory = true;
+            Gen.Instance.tiles = new[] { Engine.MakeAsset(end.gameObject), Engine.MakeAsset(other.gameObject) };
+            Generate(1, Tile("Start", new Vector3(0f, 0f, 20f), new Vector3(30f, 0f, 20f)), 100);
+
+            Assert.Equal(new[] { "End(Clone)", "Other(Clone)" }, Gen.CurrentDungeon.tiles.Skip(1).Select(t => t.name).OrderBy(x => x));
         }
 
         [Fact]
