@@ -1,4 +1,4 @@
-// Stand-in for Unity Netcode: NetworkBehaviour and the RPC plumbing, which delivers to this same process.
+// Stand-in for Unity Netcode: NetworkBehaviour, NetworkTransform and the RPC plumbing, which delivers to this same process.
 using System;
 using UnityEngine;
 
@@ -112,8 +112,11 @@ namespace Unity.Netcode
     public class ClientRpcAttribute : Attribute
     {
     }
+}
 
-    public abstract class NetworkTransport : MonoBehaviour
+namespace Unity.Netcode.Components
+{
+    public class NetworkTransform : NetworkBehaviour
     {
     }
 }

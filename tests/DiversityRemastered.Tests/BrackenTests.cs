@@ -141,6 +141,17 @@ namespace DiversityRemastered.Tests
             Engine.Frame();
             Assert.True(DiversityManager.tipText.enabled);
             Assert.Equal("Break out! : [E]", DiversityManager.tipText.text);
+            // Turned to a wall, the prompt and its bars go; turned back, they come again.
+            GameObject wall = new GameObject("Wall") { layer = LayerMask.NameToLayer("Room") };
+            wall.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 0.2f);
+            wall.transform.SetParent(Room, false);
+            wall.transform.position = Player.transform.position - new Vector3(0f, 0f, 1.5f);
+            Player.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            Engine.Frame();
+            Assert.False(DiversityManager.tipText.enabled || DiversityManager.holderBar.enabled || DiversityManager.clickBar.enabled);
+            Player.transform.rotation = Quaternion.identity;
+            Engine.Frame();
+            Assert.True(DiversityManager.tipText.enabled);
             for (int i = 0; i < 25; i++)
             {
                 Player.playerActions.Movement.Interact.Press();

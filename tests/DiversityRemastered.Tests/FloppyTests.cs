@@ -103,13 +103,13 @@ namespace DiversityRemastered.Tests
         }
 
         [Fact]
-        public void ADiskThatNeedsDataIsRefusedUntilEveryTypeHasPlayed()
+        public void ADiskThatNeedsDataIsRefusedUntilEveryOtherTypeHasPlayed()
         {
             Game.Start();
             FloppyReader reader = Reader;
             FloppyDisk disk = Disk("Sub-12");
             disk.requiresData = true;
-            reader.dataLoaded.AddRange(Enum.GetValues<DiskType>().Where(x => x != DiskType.Speaker));
+            reader.dataLoaded.AddRange(Enum.GetValues<DiskType>().Where(x => x != DiskType.Speaker && x != disk.type));
             Insert(disk);
             Engine.Step(4f);
             Assert.Contains("Missing data", reader.screenText.text, StringComparison.OrdinalIgnoreCase);

@@ -32,6 +32,15 @@ namespace DiversityRemastered.Tests
             Assert.Equal(5f, Hit(), 3);
             Engine.Step(1f);
             Assert.Equal(slowed, Hit(), 3);
+
+            // Halfway through, the speed is halfway back; another crawler hit then starts its own slow.
+            Engine.Step(1f);
+            Assert.Equal((slowed + 5f) / 2f, crawler.agent.speed, 0.05);
+            CrawlerAI other = Spawn<CrawlerAI>("Crawler", new Vector3(120f, 0f, 100f));
+            Engine.Step(0.1f);
+            other.HitEnemy(0, Player(0));
+            Engine.Frame();
+            Assert.Equal(slowed, other.agent.speed, 3);
         }
 
         [Fact]
@@ -49,6 +58,15 @@ namespace DiversityRemastered.Tests
             Assert.Equal(4.25f, Hit(), 3);
             Engine.Step(2f);
             Assert.Equal(slowed, Hit(), 3);
+
+            // Halfway through, the speed is halfway back; another spider hit then starts its own slow.
+            Engine.Step(0.5f);
+            Assert.Equal((slowed + 4.25f) / 2f, spider.spiderSpeed, 0.05);
+            SandSpiderAI other = Spawn<SandSpiderAI>("SandSpider", new Vector3(120f, 0f, 100f));
+            Engine.Step(0.1f);
+            other.HitEnemy(0, Player(0));
+            Engine.Frame();
+            Assert.Equal(slowed, other.spiderSpeed, 3);
         }
 
         [Fact]

@@ -85,6 +85,12 @@ namespace DiversityRemastered.Tests
             float far = Vector3.Distance(w.transform.position, P(1).transform.position);
             Engine.Step(1f);
             Assert.True(Vector3.Distance(w.transform.position, P(1).transform.position) < far - 2f);
+
+            // Back to lurking with nobody near any node, it finds no place out of sight and stays hidden.
+            for (int i = 0; i < 2; i++)
+                P(i).TeleportPlayer(Room0 + new Vector3(0f, 0f, -500f));
+            w.SwitchToBehaviourServerRpc(1);
+            Assert.False(Until(() => w.currentBehaviourStateIndex != 1, 25f));
         });
 
         [Fact]
@@ -250,8 +256,15 @@ namespace DiversityRemastered.Tests
         {
             StairsManager s = Stairs();
             Assert.False(SoundManager.Instance.ambienceAudio.gameObject.activeSelf);
-            for (int i = 0; i < 40 && !s.escapeDoor.activeSelf; i++)
+            // Moss grows floor by floor and is full on the last one.
+            Material moss = s.meshes[0].materials[0];
+            float last = 0f;
+            for (int i = 0; i < 40 && !s.escapeDoor.activeSelf; i++, last = moss.GetFloat("_moss"))
+            {
                 Walk(s, "Down");
+                Assert.True(moss.GetFloat("_moss") > last);
+            }
+            Assert.Equal(0.9f, last, 3);
             Assert.Equal(1, P(0).isMovementHindered);
             s.escapeDoor.GetComponent<InteractTrigger>().Interact(P(0).transform);
             Engine.Step(0.5f);

@@ -202,8 +202,9 @@ namespace DiversityRemastered.Tests
             Assert.NotNull(HidingVent());
         }
 
-        [Fact]
-        public void SightSeesALitPlayerAndNotOneInTheDark()
+        // A probe spawned as a registered enemy, the given distance from player 0, who stands
+        // right under a lamp.
+        private static (ProbeAI, PlayerControllerB) ProbeFacingALitPlayer(float distance)
         {
             Game.Start();
             var enemy = new DiversityEnemy { name = "Seer", enemyMaxAmount = 1 };
@@ -212,20 +213,57 @@ namespace DiversityRemastered.Tests
             DiversityAIManager.Instance.SpawnEnemy(enemy);
             var probe = Object.FindObjectOfType<ProbeAI>();
             var player = StartOfRound.Instance.allPlayerScripts[0];
-            player.transform.position = RoundManager.Instance.allPoweredLights[1].transform.position + Vector3.down * 4f;
-            probe.transform.position = player.transform.position + new Vector3(0f, 1f, 25f);
-            probe.transform.LookAt(player.transform);
-            Assert.True(Seen(probe, player));
+            player.transform.position = RoundManager.Instance.allPoweredLights[1].transform.position + Vector3.down;
+            Face(probe, player, distance);
+            return (probe, player);
+        }
+
+        private static void Face(DiversityAI ai, PlayerControllerB player, float distance)
+        {
+            ai.transform.position = player.transform.position + new Vector3(0f, 1f, distance);
+            ai.transform.LookAt(player.transform);
+        }
+
+        [Fact]
+        public void SightSeesANearLitPlayerMoreOftenThanAFarOneAndNoneInTheDark()
+        {
+            var (probe, player) = ProbeFacingALitPlayer(2f);
+            Assert.True(Sightings(probe, player) > 80);
+            Face(probe, player, 25f);
+            Assert.True(Sightings(probe, player) < 40);
 
             Object.FindObjectOfType<BreakerBox>().SwitchBreaker(false);
             Engine.Step(0.5f);
-            Assert.False(Seen(probe, player));
+            Assert.Equal(0, Sightings(probe, player));
         }
 
-        private static bool Seen(DiversityAI ai, PlayerControllerB player)
+        [Fact]
+        public void AnAlertedEnemyChasesThePlayerItSawAndKeepsChasingWhileItSeesThem()
         {
-            bool seen = false;
-            for (int i = 0; i < 100; i++, Engine.Step(0.1f)) seen |= ai.closestPlayer == player;
+            var (probe, player) = ProbeFacingALitPlayer(2f);
+            probe.automaticAlert = true;
+            Engine.Step(1f);
+            Assert.True(probe.chasingPlayer);
+            Assert.Same(player, probe.targetPlayer);
+            // With the scan for players stopped, the chase goes on by its own sight checks.
+            probe.lookForPlayers = false;
+            probe.closestPlayer = null;
+            Engine.Step(9f);
+            Assert.True(probe.chasingPlayer);
+
+            // One that walks the navmesh heads for the spot, then chases the player.
+            (probe.chasingPlayer, probe.targetPlayer, probe.closestPlayer) = (false, null, player);
+            probe.agent = probe.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            probe.usesNavMesh = true;
+            Engine.Step(0.5f);
+            Assert.True(probe.chasingPlayer);
+            Assert.Same(player, probe.targetPlayer);
+        }
+
+        private static int Sightings(DiversityAI ai, PlayerControllerB player)
+        {
+            int seen = 0;
+            for (int i = 0; i < 100; i++, Engine.Step(0.1f)) seen += ai.closestPlayer == player ? 1 : 0;
             return seen;
         }
     }

@@ -183,9 +183,9 @@ namespace DiversityRemastered.Misc
             Diversity.mls.LogDebug("Reading floppy disk!");
             if (insertedDisk.requiresData)
             {
-                // A disk that requires data plays only once every DiskType value is in dataLoaded.
-                // Its own type is added only when it plays.
-                if (((DiskType[])Enum.GetValues(typeof(DiskType))).All(x => dataLoaded.Contains(x)))
+                // A disk that requires data plays only once every other DiskType value is in
+                // dataLoaded. Its own type is added when it plays.
+                if (((DiskType[])Enum.GetValues(typeof(DiskType))).All(x => x == insertedDisk.type || dataLoaded.Contains(x)))
                 {
                     PlayFloppy();
                 }

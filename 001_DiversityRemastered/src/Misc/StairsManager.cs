@@ -324,11 +324,11 @@ namespace DiversityRemastered.Misc
                 lightComp.intensity = 150;
             }
 
-            if (!mainSource.isPlaying && !player.isPlayerDead)
+            if (!mainSource.isPlaying && !player.isPlayerDead && !hasLeft)
             {
                 mainSource.Play();
             }
-            else if (player.isPlayerDead)
+            else if (player.isPlayerDead || hasLeft)
             {
                 mainSource.Stop();
             }
@@ -739,9 +739,9 @@ namespace DiversityRemastered.Misc
 
         public float GetStaticAmount()
         {
-            // Always between 0 and 0.075. With maxFloor 30 and floor 5: 5 / 10 + 0.05 = 0.55, and
-            // 0.55 × 0.075 ≈ 0.041.
-            return Mathf.Clamp01((floor / (maxFloor - 20f)) + 0.05f) * 0.075f;
+            // Always between 0 and 0.075. With maxFloor 20 and floor 5: 5 / 20 + 0.05 = 0.3, and
+            // 0.3 × 0.075 = 0.0225.
+            return Mathf.Clamp01((floor / (float)maxFloor) + 0.05f) * 0.075f;
         }
 
         private void SetMossAmount()
@@ -753,8 +753,8 @@ namespace DiversityRemastered.Misc
                 var mat = mesh.materials;
                 foreach (var _mat in mat)
                 {
-                    // Between 0 and 0.9. With maxFloor 30 and floor 5: 0.5 × 0.9 = 0.45.
-                    _mat.SetFloat("_moss", Mathf.Clamp01(floor / (maxFloor - 20f)) * 0.9f);
+                    // Between 0 and 0.9. With maxFloor 20 and floor 5: 0.25 × 0.9 = 0.225.
+                    _mat.SetFloat("_moss", Mathf.Clamp01(floor / (float)maxFloor) * 0.9f);
                 }
             }
         }

@@ -32,7 +32,7 @@ namespace DiversityRemastered.Monsters
             // this loop may still run.
             foreach (Animator lightA in DiversityManager.brackenLights.ToList())
             {
-                if (lightA == null) return;
+                if (lightA == null) continue;
                 float dist = Vector3.Distance(lightA.transform.position, transform.position);
 
                 // Marks a light that is already flickering, so one light never gets two
@@ -40,7 +40,7 @@ namespace DiversityRemastered.Monsters
                 bool Break = false;
                 foreach (Animator affectedLight in DiversityManager.affectedLights.ToList())
                 {
-                    if (affectedLight == null) return;
+                    if (affectedLight == null) continue;
                     if (affectedLight == lightA)
                     {
                         Break = true;

@@ -14,12 +14,12 @@ namespace DiversityRemastered.Monsters
         public float currentAgentAcceleration = 0;
 
         /// <summary>
-        /// Static fields are shared by every crawler. slowAmount is read once when the class is
-        /// first used, so later config changes are not seen.
+        /// slowAmount is static, shared by every crawler and read once when the class is first
+        /// used, so later config changes are not seen.
         /// </summary>
         private static float slowAmount = Configuration.crawlerSlowAmount.Value;
-        private static float timeElapsed = 0;
-        private static float cooldown = 0f;
+        private float timeElapsed = 0;
+        private float cooldown = 0f;
         
         
 
@@ -38,9 +38,9 @@ namespace DiversityRemastered.Monsters
                     {
                         // Eases from the reduced speed back to the previous speed over 2 s. First
                         // frame: speed 10 with slowAmount 0.5 gives 5.
-                        currentAgentSpeed = Mathf.Lerp(currentAgentSpeed - (currentAgentSpeed * slowAmount) , previousAgentSpeed, timeElapsed / 2);
+                        currentAgentSpeed = Mathf.Lerp(previousAgentSpeed - (previousAgentSpeed * slowAmount) , previousAgentSpeed, timeElapsed / 2);
                         // Acceleration eases toward previous + 5.
-                        currentAgentAcceleration = Mathf.Lerp(currentAgentAcceleration - (currentAgentAcceleration * slowAmount), previousAgentAcceleration + 5, timeElapsed / 2);
+                        currentAgentAcceleration = Mathf.Lerp(previousAgentAcceleration - (previousAgentAcceleration * slowAmount), previousAgentAcceleration + 5, timeElapsed / 2);
                         timeElapsed += Time.deltaTime;
                     }
                     else
@@ -65,7 +65,7 @@ namespace DiversityRemastered.Monsters
                     cooldown += Time.deltaTime;
                 }
 
-                // After 2 s of cooldown the slow ends and the shared timer resets; after 3 s the
+                // After 2 s of cooldown the slow ends and its timer resets; after 3 s the
                 // cooldown itself clears.
                 if (onCooldown && cooldown > 2f)
                 {

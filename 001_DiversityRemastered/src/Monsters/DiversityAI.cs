@@ -11,6 +11,7 @@ using UnityEngine.Audio;
 using UnityEngine.AI;
 using UnityEngine.Rendering;
 using Unity.Netcode.Samples;
+using Unity.Netcode.Components;
 
 namespace DiversityRemastered.Monsters;
 
@@ -206,8 +207,8 @@ public class DiversityAI : NetworkBehaviour
                     isAlerted = false;
                     // For navmesh enemies chasingPlayer is set inside MoveToTarget, and only if a
                     // player is the target. Other enemies set it directly.
-                    if (usesNavMesh) SetTarget(targetPlayer);
-                    else chasingPlayer = true;
+                    SetTarget(closestPlayer);
+                    if (!usesNavMesh) chasingPlayer = true;
                 }
             }
         }
@@ -292,7 +293,7 @@ public class DiversityAI : NetworkBehaviour
     {
         // When either component is found, the broadcast is skipped and that component is left to
         // handle position.
-        if (GetComponent<ClientNetworkTransform>() != null || GetComponent<NetworkTransport>() != null) return;
+        if (GetComponent<ClientNetworkTransform>() != null || GetComponent<NetworkTransform>() != null) return;
         SyncTransformClientRpc(position, rotation);
     }
 
@@ -530,10 +531,10 @@ public class DiversityAI : NetworkBehaviour
 
         #endregion
 
-        // Lerp clamps its t to 0–1, so the result scales with distance over viewDistance. With
+        // Lerp clamps its t to 0–1, so the result falls with distance over viewDistance. With
         // mult 1, no fog and the player 15 of 30 units away this gives 0.5, and focus adds 0.5 to
         // make 1. Fog 0.8 scales mult by 1 - 0.64 = 0.36.
-        var lerp = isFocused ? Mathf.Clamp01(Mathf.Lerp(0f, mult * (1f - initialFogMult * 0.8f), dist / viewDistance) + (0.5f)) : Mathf.Lerp(0f, mult * (1f - initialFogMult * 0.8f), dist / viewDistance);
+        var lerp = isFocused ? Mathf.Clamp01(Mathf.Lerp(mult * (1f - initialFogMult * 0.8f), 0f, dist / viewDistance) + (0.5f)) : Mathf.Lerp(mult * (1f - initialFogMult * 0.8f), 0f, dist / viewDistance);
         return lerp;//Return lerp to return a decimal instead of a straight up number(less reliable). '0.8f' is here to take some of the visibility away
     }
 

@@ -14,8 +14,10 @@ namespace DiversityRemastered.Monsters
         public List<AudioClip> audios =  new List<AudioClip>();
         public DressGirlAI mainScript = null;
         public float timeElapsed = 0;
+        private float walkieWait;
         private void Start()
         {
+            walkieWait = Random.Range(45f, 180f);
             foreach (AudioClip audioClip in DiversityAssets.Instance.randomSoundAudioClipArray[3].audioClips)
             {
                 audios.Add(audioClip);
@@ -51,13 +53,14 @@ namespace DiversityRemastered.Monsters
         public void TryWalkieTalkie(PlayerControllerB player)
         {
 
-            // The random threshold is drawn again every frame, so the wait is not one fixed pick
-            // and tends toward the low end of 45–180 s (times the config multiplier).
-            if (timeElapsed >= Random.Range(45f, 180f) * Configuration.walkieTalkieFrequency.Value)
+            // Each wait is one random pick of 45–180 s (times the config multiplier), drawn at
+            // the start and again after each transmission.
+            if (timeElapsed >= walkieWait * Configuration.walkieTalkieFrequency.Value)
             {
                 // The timer resets before the null check, so a ghost with no haunted player still
                 // starts a new wait.
                 timeElapsed = 0;
+                walkieWait = Random.Range(45f, 180f);
                 if (player == null)
                 {
                     return;

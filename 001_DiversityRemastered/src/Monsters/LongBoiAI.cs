@@ -117,7 +117,7 @@ namespace DiversityRemastered.Monsters
                 // otherwise the creature drops back to lurking (state 1).
                 if (!this.inSpecialAnimation && this.currentBehaviourStateIndex != 3 && this.currentBehaviourStateIndex != 2)
                 {
-                    this.StopChasingPlayerServerRpc(hauntingPlayer.playerClientId, 1);
+                    this.StopChasingPlayerServerRpc(foundPlayer.playerClientId, 1);
                 }
                 this.switchedHauntingPlayer = true;
             }
@@ -866,6 +866,7 @@ namespace DiversityRemastered.Monsters
                 if(!this.checkIfNotInLOS.ToList().Contains(false) && this.checkIfNotInLOS.ToList().Count > 0)
                 {
                     Diversity.mls.LogDebug($"Found position with AI nodes within {maxDistance} units.");
+                    this.checkIfNotInLOS.Clear();
                     // The chosen node is snapped onto the NavMesh before it is used for the warp.
                     return RoundManager.Instance.GetNavMeshPosition(allAINodes[i].transform.position, navHit);
                 }

@@ -13,12 +13,8 @@ namespace DiversityRemastered.Monsters
         /// Read once when the class is first used.
         /// </summary>
         private static float slowAmount = Configuration.spiderSlowAmount.Value;
-        /// <summary>
-        /// Static, so this timer and the cooldown below are shared by every SpiderRevamp instance,
-        /// not kept per spider.
-        /// </summary>
-        private static float timeElapsed = 0f;
-        private static float cooldown = 0f;
+        private float timeElapsed = 0f;
+        private float cooldown = 0f;
         public bool onCooldown = false;
         public bool hasBeenhit = false;
 
@@ -44,11 +40,11 @@ namespace DiversityRemastered.Monsters
                 {
                     if (timeElapsed < 1f)
                     {
-                        // Each frame lerps from the current speed cut by slowAmount toward the
-                        // full speed, weighted by time elapsed over one second. With speed 4,
+                        // Each frame lerps from the full speed cut by slowAmount toward the full
+                        // speed, weighted by time elapsed over one second. With speed 4,
                         // slowAmount 0.5 and no time elapsed, this gives 2.
-                        currentSpiderSpeed = Mathf.Lerp(currentSpiderSpeed - currentSpiderSpeed * slowAmount, previousSpiderSpeed, timeElapsed / 1f);
-                        currentAgentSpeed = Mathf.Lerp(currentAgentSpeed - currentAgentSpeed * slowAmount, previousAgentSpeed, timeElapsed / 1f);
+                        currentSpiderSpeed = Mathf.Lerp(previousSpiderSpeed - previousSpiderSpeed * slowAmount, previousSpiderSpeed, timeElapsed / 1f);
+                        currentAgentSpeed = Mathf.Lerp(previousAgentSpeed - previousAgentSpeed * slowAmount, previousAgentSpeed, timeElapsed / 1f);
                         timeElapsed += Time.deltaTime;
                     }
                     else
@@ -83,8 +79,8 @@ namespace DiversityRemastered.Monsters
                     cooldown += Time.deltaTime;
                 }
 
-                // One second into the cooldown, end a slow that is still running and reset the
-                // shared timer.
+                // One second into the cooldown, end a slow that is still running and reset its
+                // timer.
                 if (onCooldown && cooldown > 1f)
                 {
                     if (hasBeenhit)

@@ -490,7 +490,7 @@ namespace DiversityRemastered.Patches
                 // loop do not break enumeration.
                 foreach (MouthDogAI dog in DiversityManager.currentDogs.ToList())
                 {
-                    if (!dog) return;
+                    if (!dog) continue;
 
                     float dist1 = Vector3.Distance(playerPosition, dog.transform.position);
 

@@ -360,13 +360,13 @@ public class PlayerRevamp : NetworkBehaviour
                 }
                 else
                 {
+                    DiversityManager.tipText.enabled = false;
+                    DiversityManager.holderBar.enabled = false;
+                    DiversityManager.clickBar.enabled = false;
                     if (!hit.collider)
                         return;
 
-                    if (!hit.collider.transform.parent)
-                        return;
-
-                    if (hit.collider.transform.parent.gameObject.TryGetComponent<CentipedeRevamp>(out CentipedeRevamp centipedeComponent))
+                    if (hit.collider.transform.parent && hit.collider.transform.parent.gameObject.TryGetComponent<CentipedeRevamp>(out CentipedeRevamp centipedeComponent))
                     {
                         if (centipedeComponent.clinging)
                         {
