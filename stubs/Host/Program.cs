@@ -36,7 +36,7 @@ public static class Program
         string configuration = output.Parent.Name;
         for (DirectoryInfo folder = output; folder != null; folder = folder.Parent)
         {
-            string project = Path.Combine(folder.FullName, "001_DiversityRemastered");
+            string project = Path.Combine(folder.FullName, "DiversityRemastered");
             if (Directory.Exists(project))
             {
                 string dll = Path.Combine(project, "bin", configuration, framework, "DiversityRemastered.dll");
@@ -47,6 +47,6 @@ public static class Program
                 throw new FileNotFoundException("The plug-in is not built for " + configuration + "/" + framework, dll);
             }
         }
-        throw new DirectoryNotFoundException("No 001_DiversityRemastered folder above " + output.FullName);
+        throw new DirectoryNotFoundException("No DiversityRemastered folder above " + output.FullName);
     }
 }
