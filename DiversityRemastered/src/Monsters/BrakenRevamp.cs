@@ -30,32 +30,32 @@ namespace DiversityRemastered.Monsters
         {
             // Iterates a copy because FlickerLight removes entries from the shared lists while
             // this loop may still run.
-            foreach (Animator lightA in DiversityManager.brackenLights.ToList())
+            foreach (Animator lightAnimator in DiversityManager.brackenLights.ToList())
             {
-                if (lightA == null) continue;
-                float dist = Vector3.Distance(lightA.transform.position, transform.position);
+                if (lightAnimator == null) continue;
+                float dist = Vector3.Distance(lightAnimator.transform.position, transform.position);
 
                 // Marks a light that is already flickering, so one light never gets two
                 // overlapping coroutines.
-                bool Break = false;
+                bool flickering = false;
                 foreach (Animator affectedLight in DiversityManager.affectedLights.ToList())
                 {
                     if (affectedLight == null) continue;
-                    if (affectedLight == lightA)
+                    if (affectedLight == lightAnimator)
                     {
-                        Break = true;
+                        flickering = true;
                     }
                 }
 
                 if (dist <= Configuration.brakenRange.Value)
                 {
-                    if (!Break)
+                    if (!flickering)
                     {
                         // Only lights that are currently on start flickering.
-                        if (lightA.GetBool("on"))
+                        if (lightAnimator.GetBool("on"))
                         {
-                            DiversityManager.affectedLights.Add(lightA);
-                            StartCoroutine(FlickerLight(lightA));
+                            DiversityManager.affectedLights.Add(lightAnimator);
+                            StartCoroutine(FlickerLight(lightAnimator));
                         }
                     }
                 }   
@@ -90,20 +90,20 @@ namespace DiversityRemastered.Monsters
                 if (player.isPlayerDead || !player.isPlayerControlled) continue;
                 float dist = Vector3.Distance(player.transform.position, transform.position);
                 
-                Player.PlayerRevamp playerR = player.gameObject.GetComponent<Player.PlayerRevamp>();
+                Player.PlayerRevamp playerRevamp = player.gameObject.GetComponent<Player.PlayerRevamp>();
                 // Recomputed every frame, so haunting ends as soon as the player leaves the range.
                 if (dist <= Configuration.brakenRange.Value)
                 {
-                    if (playerR != null)
+                    if (playerRevamp != null)
                     {
-                        playerR.isHaunted = true;
+                        playerRevamp.isHaunted = true;
                     }
                 }
                 else
                 {
-                    if (playerR != null)
+                    if (playerRevamp != null)
                     {
-                        playerR.isHaunted = false;
+                        playerRevamp.isHaunted = false;
                     }
                 }
             }
@@ -134,9 +134,8 @@ namespace DiversityRemastered.Monsters
 
         public void CheckInterval()
         {
-            float value = Random.value;
             // breakerChance is a percent: 25 gives a 0.25 chance on each roll.
-            if (value < Configuration.breakerChance.Value / 100f)
+            if (Random.value < Configuration.breakerChance.Value / 100f)
             {
                 RoundManager.Instance.TurnBreakerSwitchesOff();
                 // Non-server instances also fire the power-switch event and turn their lights off

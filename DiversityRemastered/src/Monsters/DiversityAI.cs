@@ -431,12 +431,12 @@ public class DiversityAI : NetworkBehaviour
         // Lamp lighting is computed unless night vision is on at full intensity.
         if (nightVisionIntensity < 1 || !nightVision)
         {
-            float citym = 0;
+            float rootm = 0;
             float bodym = 0;
             float headm = 0;
             // Three sample points: root, body and head. Each one counts only if the view point can
             // see it and the lamp reaches it too.
-            var cityvis = !Physics.Linecast(viewPoint.position, player.transform.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault);
+            var rootvis = !Physics.Linecast(viewPoint.position, player.transform.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault);
             var bodyvis = !Physics.Linecast(viewPoint.position, player.thisPlayerBody.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault);
             var headvis = !Physics.Linecast(viewPoint.position, player.playerGlobalHead.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault);
             //We will multiply the lights together
@@ -445,14 +445,14 @@ public class DiversityAI : NetworkBehaviour
                 if (light.enabled)
                 {
                     var distToLight = Vector3.Distance(player.transform.position, light.transform.position);
-                    if (!Physics.Linecast(light.transform.position, player.transform.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault) && cityvis)
+                    if (!Physics.Linecast(light.transform.position, player.transform.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault) && rootvis)
                     {
                         if (distToLight <= light.range)
                         {
                             // Intensity cancels out, so each lamp in range adds 1/d². A lamp 2
                             // units away adds 0.25 and one 0.5 units away adds 4, and the clamp
                             // below caps the total.
-                            citym += (light.intensity / (distToLight * distToLight)) / light.intensity;
+                            rootm += (light.intensity / (distToLight * distToLight)) / light.intensity;
                         }
                     }
                     if (!Physics.Linecast(light.transform.position, player.thisPlayerBody.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault) && bodyvis)
@@ -472,7 +472,7 @@ public class DiversityAI : NetworkBehaviour
                 }
             }
             // Average of the three sample points, kept within 0–1.
-            mult = Mathf.Clamp01((citym + bodym + headm) / 3f);
+            mult = Mathf.Clamp01((rootm + bodym + headm) / 3f);
 
             if (isCurrentlyOutside)
             {
@@ -615,7 +615,7 @@ public class DiversityAI : NetworkBehaviour
             if (lookForPlayers)
             {
                 float closestDistance = viewDistance;
-                PlayerControllerB _player = null;
+                PlayerControllerB closest = null;
 
                 bool playerInRange = false;
                 // A cheap distance check on every player comes first, so the physics overlap and
@@ -639,16 +639,14 @@ public class DiversityAI : NetworkBehaviour
                         if (distance < closestDistance)
                         {
                             closestDistance = distance;
-                            _player = player;
+                            closest = player;
                         }
                     }
                     // Becomes null when no player passes the visibility roll, which stops the
                     // alert timers in Update from advancing.
-                    closestPlayer = _player;
+                    closestPlayer = closest;
                 }
                 else closestPlayer = null;
-
-                _player = null;
             }
         }
     }

@@ -65,17 +65,16 @@ namespace DiversityRemastered.Monsters
                 {
                     return;
                 }
-                GrabbableObject[] array = player.ItemSlots;
-                foreach (GrabbableObject val in array)
+                foreach (GrabbableObject item in player.ItemSlots)
                 {
-                    if (val == null)
+                    if (item == null)
                     {
                         continue;
                     }
                     // Every walkie-talkie that is switched on in the player's slots gets its own
                     // random clip.
-                    WalkieTalkie component = val.gameObject.GetComponent<WalkieTalkie>();
-                    if (component != null && component.isBeingUsed)
+                    WalkieTalkie walkie = item.gameObject.GetComponent<WalkieTalkie>();
+                    if (walkie != null && walkie.isBeingUsed)
                     {
                         AudioClip audioClip = audios[Random.Range(0, audios.Count)];
                         // A null clip ends the whole pass, so the remaining slots are not checked.
@@ -83,7 +82,7 @@ namespace DiversityRemastered.Monsters
                         {
                             return;
                         }
-                        component.target.PlayOneShot(audioClip);
+                        walkie.target.PlayOneShot(audioClip);
                         Diversity.mls.LogDebug("DressGirl Transmiting audio.");
                     }
                 }
@@ -96,7 +95,7 @@ namespace DiversityRemastered.Monsters
         public void SpawnDiskServerRpc()
         {
             NetworkManager networkManager = base.NetworkManager;
-            if ((object)networkManager == null || !networkManager.IsListening)
+            if (networkManager is null || !networkManager.IsListening)
             {
                 return;
             }
@@ -118,7 +117,7 @@ namespace DiversityRemastered.Monsters
         public void SpawnDiskClientRpc()
         {
             NetworkManager networkManager = base.NetworkManager;
-            if ((object)networkManager == null || !networkManager.IsListening)
+            if (networkManager is null || !networkManager.IsListening)
             {
                 return;
             }
@@ -157,7 +156,7 @@ namespace DiversityRemastered.Monsters
         private static void __rpc_handler_1312020120(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
         {
             NetworkManager networkManager = target.NetworkManager;
-            if ((object)networkManager == null || !networkManager.IsListening)
+            if (networkManager is null || !networkManager.IsListening)
             {
                 return;
             }
@@ -171,7 +170,7 @@ namespace DiversityRemastered.Monsters
         private static void __rpc_handler_1205070267(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
         {
             NetworkManager networkManager = target.NetworkManager;
-            if ((object)networkManager == null || !networkManager.IsListening)
+            if (networkManager is null || !networkManager.IsListening)
             {
                 return;
             }

@@ -75,9 +75,9 @@ namespace DiversityRemastered.Monsters
             agent.acceleration = 800f;
             // The glitch loop plays through the game's diegetic SFX group. This needs at least one
             // group named "SFX" to match.
-            AudioMixerGroup var = SoundManager.Instance.diageticMixer.FindMatchingGroups("SFX")[0];
+            AudioMixerGroup sfxGroup = SoundManager.Instance.diageticMixer.FindMatchingGroups("SFX")[0];
             glitch.loop = true;
-            glitch.outputAudioMixerGroup = var;
+            glitch.outputAudioMixerGroup = sfxGroup;
         }
 
         private void TargetPlayer()
@@ -104,7 +104,7 @@ namespace DiversityRemastered.Monsters
             if(foundPlayer != null)
             {
                 Diversity.mls.LogDebug("PLAYER FOUND!!!");
-                SetTargetPlayerServerRpc((ulong)foundPlayer.playerClientId);
+                SetTargetPlayerServerRpc(foundPlayer.playerClientId);
                 if (switchHauntedPlayerCoroutine != null)
                 {
                     StopCoroutine(this.switchHauntedPlayerCoroutine);
@@ -317,12 +317,12 @@ namespace DiversityRemastered.Monsters
                 Diversity.mls.LogDebug("Revealing mesh!");
             }
             float distance = Vector3.Distance(base.transform.position, StartOfRound.Instance.localPlayerController.transform.position);
-            float num = 1f;
+            float fade = 1f;
             if (this.hauntingLocalPlayer)
             {
                 // Fade factor for the haunted player: full strength at 4 units or closer, zero at
-                // 7 or beyond. At 5.5 units, (7 - 5.5) / 3 = 0.5. Everyone else keeps num = 1.
-                num = Mathf.Clamp01((-1f * distance + 7f) / 3f);
+                // 7 or beyond. At 5.5 units, (7 - 5.5) / 3 = 0.5. Everyone else keeps fade = 1.
+                fade = Mathf.Clamp01((-1f * distance + 7f) / 3f);
             }
             if (this.movingTowardsTargetPlayer)
             {
@@ -340,13 +340,13 @@ namespace DiversityRemastered.Monsters
             {
                 stuckTimer = 0f;
             }
-            // The haunted player only gets the effect once num exceeds 0.1, i.e. closer than about
+            // The haunted player only gets the effect once fade exceeds 0.1, i.e. closer than about
             // 6.7 units. Screen intensity then reaches up to 2 and insanity grows 0.02 per second.
             // Other players who see it get a fixed 0.1 intensity and half the insanity rate.
-            if (this.hauntingLocalPlayer && num > 0.1f && (this.currentBehaviourStateIndex == 2 || this.currentBehaviourStateIndex == 3) && this.IsSeenByLocalPlayer() && !this.hauntingPlayer.isPlayerDead)
+            if (this.hauntingLocalPlayer && fade > 0.1f && (this.currentBehaviourStateIndex == 2 || this.currentBehaviourStateIndex == 3) && this.IsSeenByLocalPlayer() && !this.hauntingPlayer.isPlayerDead)
             {
-                this.hauntingPlayer.JumpToFearLevel(num, true);
-                DiversityManager.fullscreenPass2.fullscreenPassMaterial.SetFloat("_intensity", num * 2);
+                this.hauntingPlayer.JumpToFearLevel(fade, true);
+                DiversityManager.fullscreenPass2.fullscreenPassMaterial.SetFloat("_intensity", fade * 2);
                 StartOfRound.Instance.localPlayerController.GetComponent<PlayerRevamp>().insaneMultiplier += 0.02f * Time.deltaTime;
             }
             else if (!this.hauntingLocalPlayer && (this.currentBehaviourStateIndex == 2 || this.currentBehaviourStateIndex == 3) && this.IsSeenByLocalPlayer() && !StartOfRound.Instance.localPlayerController.isPlayerDead)
@@ -364,16 +364,16 @@ namespace DiversityRemastered.Monsters
             {
                 DiversityManager.fullscreenPass2.fullscreenPassMaterial.SetFloat("_intensity", 0f);
             }
-            // This uses num > 0 rather than > 0.1. The glitch sound can start just inside 7 units,
+            // This uses fade > 0 rather than > 0.1. The glitch sound can start just inside 7 units,
             // slightly before the screen effect at about 6.7.
-            if (this.hauntingLocalPlayer && num > 0f && (this.currentBehaviourStateIndex == 2 || this.currentBehaviourStateIndex == 3) && this.IsSeenByLocalPlayer() && !this.hauntingPlayer.isPlayerDead)
+            if (this.hauntingLocalPlayer && fade > 0f && (this.currentBehaviourStateIndex == 2 || this.currentBehaviourStateIndex == 3) && this.IsSeenByLocalPlayer() && !this.hauntingPlayer.isPlayerDead)
             {
                 if (!glitch.isPlaying)
                 {
                     glitch.time = UnityEngine.Random.Range(0f, glitch.clip.length);
                     glitch.Play();
                 }
-                glitch.volume = num * 0.5f;
+                glitch.volume = fade * 0.5f;
             }
             else if (!this.hauntingLocalPlayer && (this.currentBehaviourStateIndex == 2 || this.currentBehaviourStateIndex == 3) && this.IsSeenByLocalPlayer() && !StartOfRound.Instance.localPlayerController.isPlayerDead)
             {
@@ -420,8 +420,8 @@ namespace DiversityRemastered.Monsters
             }
             // Both material slots of the first renderer receive the same fade value, so that
             // renderer needs at least two materials.
-            this.skinnedMeshRenderers[0].materials[0].SetFloat("_Distance", num);
-            this.skinnedMeshRenderers[0].materials[1].SetFloat("_Distance", num);
+            this.skinnedMeshRenderers[0].materials[0].SetFloat("_Distance", fade);
+            this.skinnedMeshRenderers[0].materials[1].SetFloat("_Distance", fade);
         }
 
         public void OnCollideWithDoor(InteractTrigger trigger)
@@ -459,7 +459,7 @@ namespace DiversityRemastered.Monsters
             }
             catch (Exception ex)
             {
-                Diversity.mls.LogDebug("Door structure not vanilla! Opening it normally instead!\n\n Reason: " + (ex == null ? null : ex.ToString()));
+                Diversity.mls.LogDebug("Door structure not vanilla! Opening it normally instead!\n\n Reason: " + ex);
                 enemyType.doorSpeedMultiplier = 1f;
             }
         }
@@ -490,7 +490,7 @@ namespace DiversityRemastered.Monsters
 
                 // An added Rigidbody marks a door that has already been bashed, so each door is
                 // knocked off only once. Open doors are left alone.
-                if (doorCollider.transform.parent.gameObject.GetComponent<Rigidbody>() == false)
+                if (!doorCollider.transform.parent.gameObject.GetComponent<Rigidbody>())
                 {
                     if (!doorAnimator.GetBool("Open"))
                     {
@@ -847,10 +847,6 @@ namespace DiversityRemastered.Monsters
         /// </summary>
         private Vector3 FindPositionOutOfLOS(float maxDistance = 50.0f)
         {
-            Vector3 direction = this.transform.right;
-
-            float dist = Vector3.Distance(transform.position, hauntingPlayer.transform.position);
-            
             List<GameObject> allAINodes = this.allAINodes.OrderBy(x => UnityEngine.Random.value).ToList();
 
             for (int i = 0; i < allAINodes.Count; i++)

@@ -371,14 +371,14 @@ namespace DiversityRemastered.Monsters
 						{
 							PlayerControllerB selectedPlayer = activePlayers[UnityEngine.Random.Range(0, activePlayers.Length)];
 
-							float num = float.MaxValue;
+							float closestDistance = float.MaxValue;
 							foreach (EnemyVent vent in vents)
 							{
-								float num2 = UnityEngine.Vector3.Distance(vent.gameObject.transform.position, selectedPlayer.gameObject.transform.position);
+								float distance = UnityEngine.Vector3.Distance(vent.gameObject.transform.position, selectedPlayer.gameObject.transform.position);
 
-								if (num2 < num)
+								if (distance < closestDistance)
 								{
-									num = num2;
+									closestDistance = distance;
 									selectedVent = vent;
 								}
 							}
