@@ -11,7 +11,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
-using Object = System.Object;
 using GraphicsAPI.CustomPostProcessing;
 
 namespace DiversityRemastered.Player;
@@ -121,7 +120,7 @@ public class PlayerRevamp : NetworkBehaviour
     {
         // Update runs only once the player is controlled and the post-process objects and manager
         // are ready. Otherwise nothing below runs, including the sound checks and flashlight fade.
-        if (!(bool)player)
+        if (!player)
             return;
 
         if (!player.isPlayerControlled)
@@ -356,7 +355,7 @@ public class PlayerRevamp : NetworkBehaviour
                     DiversityManager.clickBar.enabled = true;
                     // The bar grows 8/1.5 units per click. For example, 15 clicks gives a width of
                     // 80.
-                    DiversityManager.clickBar.rectTransform.sizeDelta = new Vector2(8f * (float)brackenComponent.clicks / 1.5f, 20f);
+                    DiversityManager.clickBar.rectTransform.sizeDelta = new Vector2(8f * brackenComponent.clicks / 1.5f, 20f);
                 }
                 else
                 {
@@ -376,7 +375,7 @@ public class PlayerRevamp : NetworkBehaviour
                             DiversityManager.clickBar.enabled = true;
                             // The per-click width is scaled by clickAmount, so the bar reaches
                             // about 133 (200 / 1.5) when clicks equals clickAmount.
-                            DiversityManager.clickBar.rectTransform.sizeDelta = new Vector2((200 / Configuration.clickAmount.Value) * (float)centipedeComponent.clicks / 1.5f, 20f);
+                            DiversityManager.clickBar.rectTransform.sizeDelta = new Vector2((200 / Configuration.clickAmount.Value) * centipedeComponent.clicks / 1.5f, 20f);
                         }
                     }
                 }
@@ -415,7 +414,7 @@ public class PlayerRevamp : NetworkBehaviour
                             }
                         }
                     }
-                    catch(System.Exception e)
+                    catch(System.Exception)
                     {
                         Diversity.mls.LogDebug("Interactor found nothing...");
                     }
@@ -446,15 +445,15 @@ public class PlayerRevamp : NetworkBehaviour
             // instanciated is shared by both loops, so at most one new steam or light sound starts
             // per check. Positions stay in nearbySounds until ResetPlayer, so a source found there
             // is not started again.
-            foreach (GameObject gameObject in DiversityManager.steamSounds.ToList())
+            foreach (GameObject steam in DiversityManager.steamSounds.ToList())
             {
-                if (!gameObject)
+                if (!steam)
                     return;
 
                 bool contains = false;
-                foreach (Vector3 Sound in nearbySounds.ToList())
+                foreach (Vector3 sound in nearbySounds.ToList())
                 {
-                    if (Sound == gameObject.transform.position)
+                    if (sound == steam.transform.position)
                     {
                         contains = true;
                     }
@@ -464,65 +463,59 @@ public class PlayerRevamp : NetworkBehaviour
                 {
                     if (!instanciated)
                     {
-                        DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController);
-
-                        float distance = Vector3.Distance(gameObject.transform.position, DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController));
+                        float distance = Vector3.Distance(steam.transform.position, DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController));
 
                         if (distance < 32f)
                         {
-                            DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.SteamLeak, false, 0.1f, 0f, true, gameObject.transform.position, 32f);
-                            nearbySounds.Add(gameObject.transform.position);
+                            DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.SteamLeak, false, 0.1f, 0f, true, steam.transform.position, 32f);
+                            nearbySounds.Add(steam.transform.position);
                             instanciated = true;
                         }
                     }
                 }
             }
-            foreach (GameObject gameObject in DiversityManager.lightBuzz.ToList())
+            foreach (GameObject buzz in DiversityManager.lightBuzz.ToList())
             {
-                if (!gameObject)
+                if (!buzz)
                     return;
 
-                bool contains2 = false;
-                foreach (Vector3 Sound in nearbySounds.ToList())
+                bool contains = false;
+                foreach (Vector3 sound in nearbySounds.ToList())
                 {
-                    if (Sound == gameObject.transform.position)
+                    if (sound == buzz.transform.position)
                     {
-                        contains2 = true;
+                        contains = true;
                     }
                 }
 
-                if (!contains2)
+                if (!contains)
                 {
                     if (!instanciated)
                     {
-                        DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController);
-
-                        float distance = Vector3.Distance(gameObject.transform.position, DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController));
+                        float distance = Vector3.Distance(buzz.transform.position, DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController));
 
                         if (distance < 32f)
                         {
-                            DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.LightBuzz, false, 0.4f, 0f, true, gameObject.transform.position, 32f);
-                            nearbySounds.Add(gameObject.transform.position);
+                            DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.LightBuzz, false, 0.4f, 0f, true, buzz.transform.position, 32f);
+                            nearbySounds.Add(buzz.transform.position);
                             instanciated = true;
                         }
                     }
                 }
             }
-            foreach (GameObject gameObject in DiversitySoundManager.Instance.current3Daudios.ToList())
+            foreach (GameObject soundObject in DiversitySoundManager.Instance.current3Daudios.ToList())
             {
-                if (!gameObject)
+                if (!soundObject)
                     return;
 
-                DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController);
-
-                float distance = Vector3.Distance(gameObject.transform.position, DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController));
+                float distance = Vector3.Distance(soundObject.transform.position, DiversitySoundManager.CheckPosition(StartOfRound.Instance.localPlayerController));
 
                 // Sounds start within 32 units but are removed only beyond 36. The gap keeps a
                 // sound near the edge from being destroyed right after it starts.
                 if(distance > 36f)
                 {
-                    Destroy(gameObject);
-                    DiversitySoundManager.Instance.current3Daudios.Remove(gameObject);
+                    Destroy(soundObject);
+                    DiversitySoundManager.Instance.current3Daudios.Remove(soundObject);
                 }
             }
             soundCheckInterval = 0f;
@@ -549,10 +542,10 @@ public class PlayerRevamp : NetworkBehaviour
         if (player.currentlyHeldObject as FlashlightItem || player.currentlyHeldObjectServer as FlashlightItem)
         {
             if (player.currentlyHeldObject)
-                lastID = ((player.currentlyHeldObject as FlashlightItem).flashlightTypeID);
+                lastID = (player.currentlyHeldObject as FlashlightItem).flashlightTypeID;
             else
                 if (player.currentlyHeldObjectServer)
-                lastID = ((player.currentlyHeldObjectServer as FlashlightItem).flashlightTypeID);
+                lastID = (player.currentlyHeldObjectServer as FlashlightItem).flashlightTypeID;
         }
 
 
@@ -667,14 +660,14 @@ public class PlayerRevamp : NetworkBehaviour
             DiversityManager.walkerFSPass.enabled = true;
             // The stain strength falls as insanity rises: 3.5 at m = 0 and 2.0 at m = 1.
             DiversityManager.walkerFSPass.fullscreenPassMaterial.SetFloat("_Stain_Intensity", 3.5f - 1.5f * insaneMultiplier);
-            foreach (PlayerControllerB _player in StartOfRound.Instance.allPlayerScripts)
+            foreach (PlayerControllerB otherPlayer in StartOfRound.Instance.allPlayerScripts)
             {
-                if (_player != null)
+                if (otherPlayer != null)
                 {
-                    if (_player.actualClientId != StartOfRound.Instance.localPlayerController.actualClientId && _player.isPlayerControlled)
+                    if (otherPlayer.actualClientId != StartOfRound.Instance.localPlayerController.actualClientId && otherPlayer.isPlayerControlled)
                     {
-                        (_player.transform.Find("ScavengerModel")).gameObject.SetActive(false);
-                        (_player.transform.Find("PlayerPhysicsBox")).gameObject.SetActive(false);
+                        otherPlayer.transform.Find("ScavengerModel").gameObject.SetActive(false);
+                        otherPlayer.transform.Find("PlayerPhysicsBox").gameObject.SetActive(false);
                     }
                 }
             }
@@ -699,14 +692,14 @@ public class PlayerRevamp : NetworkBehaviour
             }
             // The restore loop re-enables the models of all other players, including those not
             // currently controlled.
-            foreach (PlayerControllerB _player in StartOfRound.Instance.allPlayerScripts)
+            foreach (PlayerControllerB otherPlayer in StartOfRound.Instance.allPlayerScripts)
             {
-                if (_player != null)
+                if (otherPlayer != null)
                 {
-                    if (_player.actualClientId != StartOfRound.Instance.localPlayerController.actualClientId)
+                    if (otherPlayer.actualClientId != StartOfRound.Instance.localPlayerController.actualClientId)
                     {
-                        (_player.transform.Find("ScavengerModel")).gameObject.SetActive(true);
-                        (_player.transform.Find("PlayerPhysicsBox")).gameObject.SetActive(true);
+                        otherPlayer.transform.Find("ScavengerModel").gameObject.SetActive(true);
+                        otherPlayer.transform.Find("PlayerPhysicsBox").gameObject.SetActive(true);
                     }
                 }
             }
