@@ -60,15 +60,15 @@ namespace DiversityRemastered
                             PullObjects pull = networkPrefab.Prefab.AddComponent<PullObjects>();
                             // Enumerating a Transform visits only its direct children, not deeper
                             // bones.
-                            foreach (Transform gameObject in networkPrefab.Prefab.transform.Find("Armature"))
+                            foreach (Transform bone in networkPrefab.Prefab.transform.Find("Armature"))
                             {
-                                BlobRevamp br = gameObject.gameObject.GetComponent<BlobRevamp>();
+                                BlobRevamp blobRevamp = bone.gameObject.GetComponent<BlobRevamp>();
 
                                 // Only children with a BoxCollider get a BlobRevamp. A child that
                                 // already has one is left alone, so it is never added twice.
-                                if (!br && gameObject.gameObject.GetComponent<BoxCollider>()) {
-                                    br = gameObject.gameObject.AddComponent<BlobRevamp>();
-                                    br.pull = pull;
+                                if (!blobRevamp && bone.gameObject.GetComponent<BoxCollider>()) {
+                                    blobRevamp = bone.gameObject.AddComponent<BlobRevamp>();
+                                    blobRevamp.pull = pull;
                                 }
                             }
                         }

@@ -48,16 +48,16 @@ namespace DiversityRemastered.Misc
             }
         }
 
-        System.Collections.IEnumerator SetSize(RectTransform transfrom, float size, float time)
+        System.Collections.IEnumerator SetSize(RectTransform bar, float size, float time)
         {
             // Playing state is read before the delay, so a bar can drop to 0.03 late.
             bool playing = audioSource.isPlaying;
             yield return new WaitForSeconds(time);
 
-            Vector3 temp = transfrom.localScale;
-            if (playing) temp.y = size;
-            else temp.y = 0.03f;
-            transfrom.localScale = temp;
+            Vector3 scale = bar.localScale;
+            if (playing) scale.y = size;
+            else scale.y = 0.03f;
+            bar.localScale = scale;
         }
     }
 }

@@ -43,9 +43,9 @@ namespace DiversityRemastered.Misc
             if (prefab.scene.name == null)
             {
                 // A missing NetworkObject is only logged and does not stop registration.
-                if ((bool)!prefab.GetComponent<NetworkObject>())
+                if (!prefab.GetComponent<NetworkObject>())
                     Diversity.mls.LogError(prefab.name + " must have a Network Object!");
-                if ((bool)prefab.GetComponent<DiversityAI>())
+                if (prefab.GetComponent<DiversityAI>())
                 {
                     // diversityEnemy links the prefab to its level weights and spawn lookups.
                     // Without it the prefab could never be picked.

@@ -185,7 +185,7 @@ namespace DiversityRemastered.Misc
             {
                 // A disk that requires data plays only once every other DiskType value is in
                 // dataLoaded. Its own type is added when it plays.
-                if (((DiskType[])Enum.GetValues(typeof(DiskType))).All(x => x == insertedDisk.type || dataLoaded.Contains(x)))
+                if (Enum.GetValues<DiskType>().All(x => x == insertedDisk.type || dataLoaded.Contains(x)))
                 {
                     PlayFloppy();
                 }

@@ -22,14 +22,14 @@ public class Poster : MonoBehaviour
         }
     }
 
-    public void Use(PlayerControllerB playerr)
+    public void Use(PlayerControllerB user)
     {
         // Only players with a PlayerRevamp can inspect. Each call toggles inspection.
-        if (playerr.TryGetComponent(out PlayerRevamp p2))
+        if (user.TryGetComponent(out PlayerRevamp playerRevamp))
         {
             beingUsed = !beingUsed;
             if (beingUsed)
-                player = playerr;
+                player = user;
             else
                 player = null;
 
@@ -38,9 +38,9 @@ public class Poster : MonoBehaviour
                 // The collider is off during inspection and back on when it ends.
                 col.enabled = !beingUsed;
             }
-            playerr.IsInspectingItem = beingUsed;
-            p2.forceLook = beingUsed;
-            p2.forceLookPosition = transform.position;
+            user.IsInspectingItem = beingUsed;
+            playerRevamp.forceLook = beingUsed;
+            playerRevamp.forceLookPosition = transform.position;
         }
     }
 }

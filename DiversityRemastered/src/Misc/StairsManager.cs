@@ -633,11 +633,11 @@ namespace DiversityRemastered.Misc
             // fails.
             int index = Random.Range(0, stairLayouts.Length);
             GameObject stair = stairLayouts[index];
-            foreach (var _stair in stairLayouts)
+            foreach (var layout in stairLayouts)
             {
-                if (_stair != stair)
+                if (layout != stair)
                 {
-                    _stair.SetActive(false);
+                    layout.SetActive(false);
                 }
             }
 
@@ -665,16 +665,16 @@ namespace DiversityRemastered.Misc
         private void SetStairsObjects()
         {
             Random.InitState(floorSeed);
-            foreach (var uh in randomObjects)
+            foreach (var randomObject in randomObjects)
             {
                 // Each object shows on 20% of floors, chosen separately.
                 if (Random.value <= 0.2f)
                 {
-                    uh.SetActive(true);
+                    randomObject.SetActive(true);
                 }
                 else
                 {
-                    uh.SetActive(false);
+                    randomObject.SetActive(false);
                 }
             }
         }
@@ -703,15 +703,13 @@ namespace DiversityRemastered.Misc
             Random.InitState(floorSeed);
             // 0.05–0.1 plus 1% per floor, capped at maxCap. Floor 20 gives 0.25–0.30, and from
             // floor 28 the result is always 0.33.
-            float chance = Mathf.Clamp(Random.Range(0.05f, 0.1f) + 0.01f * floor, 0f, maxCap);
-            return chance;
+            return Mathf.Clamp(Random.Range(0.05f, 0.1f) + 0.01f * floor, 0f, maxCap);
         }
 
         private float RollChanceBasedOnFloorSeedOnSetFloor(float maxCap, int _floor)
         {
             Random.InitState(stairSeed + StartOfRound.Instance.randomMapSeed + _floor);
-            float chance = Mathf.Clamp(Random.Range(0.05f, 0.1f) + 0.01f * _floor, 0f, maxCap);
-            return chance;
+            return Mathf.Clamp(Random.Range(0.05f, 0.1f) + 0.01f * _floor, 0f, maxCap);
         }
 
         /// <summary>
@@ -721,15 +719,13 @@ namespace DiversityRemastered.Misc
         private float RollChanceWithOffset(int offset)
         {
             Random.InitState(floorSeed + offset);
-            float roll = Random.value;
-            return roll;
+            return Random.value;
         }
 
         private float RollChanceWithOffsetOnSetFloor(int offset, int _floor)
         {
             Random.InitState(stairSeed + StartOfRound.Instance.randomMapSeed + _floor + offset);
-            float roll = Random.value;
-            return roll;
+            return Random.value;
         }
 
         public void SetStaticAmount()
@@ -750,11 +746,10 @@ namespace DiversityRemastered.Misc
             {
                 // Renderer.materials returns per-renderer instances, so the shared materials are
                 // left unchanged.
-                var mat = mesh.materials;
-                foreach (var _mat in mat)
+                foreach (var material in mesh.materials)
                 {
                     // Between 0 and 0.9. With maxFloor 20 and floor 5: 0.25 × 0.9 = 0.225.
-                    _mat.SetFloat("_moss", Mathf.Clamp01(floor / (float)maxFloor) * 0.9f);
+                    material.SetFloat("_moss", Mathf.Clamp01(floor / (float)maxFloor) * 0.9f);
                 }
             }
         }

@@ -39,10 +39,10 @@ namespace DiversityRemastered.Misc
                         player.TeleportPlayer(randomDoor.transform.position + randomDoor.transform.forward, false, 0f, false, true);
                         Diversity.mls.LogDebug($"Teleporting back to a random door!");
                         playerRevamp.inStairs = false;
-                        StairsManager SM = FindObjectOfType<StairsManager>();
-                        if (SM)
+                        StairsManager stairs = FindObjectOfType<StairsManager>();
+                        if (stairs)
                         {
-                            SM.hasLeft = true;
+                            stairs.hasLeft = true;
                         }
                     }
                     else

@@ -377,7 +377,7 @@ namespace DiversityRemastered.Patches
 
                         // The object is parented under the ship animator's object, so it is
                         // created inside the ship's hierarchy.
-                        GameObject gameObject = UnityEngine.Object.Instantiate(item.prefabObject, ((Component)StartOfRound.Instance.shipAnimator).gameObject.transform);
+                        GameObject gameObject = UnityEngine.Object.Instantiate(item.prefabObject, StartOfRound.Instance.shipAnimator.gameObject.transform);
                         NetworkObject netObj = gameObject.GetComponentInChildren<NetworkObject>();
 
                         AutoParentToShip autoParenter = gameObject.GetComponentInChildren<AutoParentToShip>();
