@@ -112,7 +112,7 @@ namespace DiversityRemastered.Monsters
                 // After 30 seconds this clears switchedHauntingPlayer, and Update then calls
                 // TargetPlayer again. A previous timer is stopped first so only one countdown
                 // runs.
-                this.switchHauntedPlayerCoroutine = base.StartCoroutine(this.setSwitchingHauntingPlayer());
+                this.switchHauntedPlayerCoroutine = StartCoroutine(this.setSwitchingHauntingPlayer());
                 // Retargeting does not interrupt a chase (states 2 and 3) or the sinking sequence;
                 // otherwise the creature drops back to lurking (state 1).
                 if (!this.inSpecialAnimation && this.currentBehaviourStateIndex != 3 && this.currentBehaviourStateIndex != 2)
@@ -128,10 +128,10 @@ namespace DiversityRemastered.Monsters
                 {
                     StopCoroutine(this.switchHauntedPlayerCoroutine);
                 }
-                this.switchHauntedPlayerCoroutine = base.StartCoroutine(this.setSwitchingHauntingPlayer());
+                this.switchHauntedPlayerCoroutine = StartCoroutine(this.setSwitchingHauntingPlayer());
                 if (!this.inSpecialAnimation && this.currentBehaviourStateIndex != 3 && this.currentBehaviourStateIndex != 2)
                 {
-                    base.SwitchToBehaviourServerRpc(1);
+                    SwitchToBehaviourServerRpc(1);
                 }
                 this.switchedHauntingPlayer = true;
             }
@@ -316,7 +316,7 @@ namespace DiversityRemastered.Monsters
                 this.meshesHidden = false;
                 Diversity.mls.LogDebug("Revealing mesh!");
             }
-            float distance = Vector3.Distance(base.transform.position, StartOfRound.Instance.localPlayerController.transform.position);
+            float distance = Vector3.Distance(transform.position, StartOfRound.Instance.localPlayerController.transform.position);
             float fade = 1f;
             if (this.hauntingLocalPlayer)
             {
@@ -568,7 +568,7 @@ namespace DiversityRemastered.Monsters
             // The state is switched before the target is set, and both movement flags are forced
             // on afterwards.
             SwitchToBehaviourState(state);
-            base.SetMovingTowardsTargetPlayer(player);
+            SetMovingTowardsTargetPlayer(player);
             moveTowardsDestination = true;
             movingTowardsTargetPlayer = true;
             Diversity.mls.LogDebug($"Walker is chasing {player.playerUsername} with state {state}");
@@ -743,7 +743,7 @@ namespace DiversityRemastered.Monsters
             PlayerControllerB player = StartOfRound.Instance.allPlayerScripts[id];
             PlayerRevamp rev = player.gameObject.GetComponent<PlayerRevamp>();
             GameObject decal = ContentLoader.MainAssets.LoadAsset<GameObject>("Assets/custom/diversity/walker/Decal/HoleDecal.prefab");
-            GameObject decalInstance = UnityEngine.Object.Instantiate<GameObject>(decal, player.transform.position, UnityEngine.Quaternion.Euler(90, 0, 0));
+            GameObject decalInstance = UnityEngine.Object.Instantiate(decal, player.transform.position, UnityEngine.Quaternion.Euler(90, 0, 0));
             player.sourcesCausingSinking++;
             player.sinkingSpeedMultiplier = 0.1f;
             player.inAnimationWithEnemy = this;
@@ -798,7 +798,7 @@ namespace DiversityRemastered.Monsters
         {
             // The creature counts as seen if the body, the head or lookposition is in view: 45
             // degrees wide, 60 units range.
-            return StartOfRound.Instance.localPlayerController.HasLineOfSightToPosition(base.transform.position, 45f, 60, -1f) || StartOfRound.Instance.localPlayerController.HasLineOfSightToPosition(this.enemyHead.position, 45f, 60, -1f) || StartOfRound.Instance.localPlayerController.HasLineOfSightToPosition(this.lookposition.position, 45f, 60, -1f);
+            return StartOfRound.Instance.localPlayerController.HasLineOfSightToPosition(transform.position, 45f, 60, -1f) || StartOfRound.Instance.localPlayerController.HasLineOfSightToPosition(this.enemyHead.position, 45f, 60, -1f) || StartOfRound.Instance.localPlayerController.HasLineOfSightToPosition(this.lookposition.position, 45f, 60, -1f);
         }
 
         public void PlayFootStep()
@@ -810,12 +810,12 @@ namespace DiversityRemastered.Monsters
             {
                 if(IsSeenByLocalPlayer())
                 {
-                    DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.WalkerFootStep, true, 1f, 0f, false, base.transform.position, 7f, 0f, 0f);
+                    DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.WalkerFootStep, true, 1f, 0f, false, transform.position, 7f, 0f, 0f);
                 }
             }
             else
             {
-                DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.WalkerFootStep, true, 1f, 0f, false, base.transform.position, 32f, 0f, 0f);
+                DiversitySoundManager.PlaySound(DiversitySoundManager.SoundType.WalkerFootStep, true, 1f, 0f, false, transform.position, 32f, 0f, 0f);
             }
         }
 
